@@ -1,0 +1,6 @@
+/// <summary>
+/// Declared outside any namespace, so it sits in the global namespace.
+/// </summary>
+internal class ILLicenseModule
+{
+}

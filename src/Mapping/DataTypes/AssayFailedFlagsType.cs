@@ -1,0 +1,14 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace Ident.PersistenceAccess.Mapping.DataTypes
+{
+    /// <summary>
+    /// Represents the <see cref="Ident.ObjectModel.Enums.AssayFailedFlags"/> type as a <see cref="System.String"/>.
+    /// We have eplicitely defined this type in contrast to the default nhibernate behaviour of saving enums as ints in order to
+    /// guarantee that the value isn't changed inadvertently when somebody else introduces a new enum value.
+    /// </summary>
+    [SuppressMessage( "Microsoft.Naming", "CA1726:UsePreferredTerms", MessageId = "Flags", Justification = "JD: Flags is fine in the Ident terminology." )]
+    public class AssayFailedFlagsType : NHibernate.Type.EnumStringType
+    {
+    }
+}

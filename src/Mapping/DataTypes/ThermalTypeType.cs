@@ -1,0 +1,11 @@
+using Ident.ObjectModel.Enumerations;
+
+namespace Ident.PersistenceAccess.Mapping.DataTypes
+{
+	/// <summary>
+	/// Persitency class for enum mapping
+	/// </summary>
+	public class ThermalTypeType : NHibernate.Type.EnumStringType<ThermalType>
+	{
+	}
+}
