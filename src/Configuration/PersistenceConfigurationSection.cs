@@ -9,6 +9,11 @@ namespace Ident.PersistenceAccess.Configuration
 	public class PersistenceConfigurationSection : ConfigurationSection
 	{
 		/// <summary>
+		/// The name under which the section is registered in the application configuration file.
+		/// </summary>
+		public const string SectionName = "persistenceConfigurationSection";
+
+		/// <summary>
 		/// Optional attribute; when it is absent the property returns the empty default, so callers
 		/// must handle an empty name.
 		/// </summary>

@@ -6,7 +6,6 @@ using NHibernate.SqlCommand;
 using NHibernate.Transform;
 using NHibernate;
 using Ralsatra.ApplicationFramework.Foundation.Data;
-using Ralsatra.ApplicationFramework.Foundation.BrireNo;
 using Ralsatra.ApplicationFramework.Foundation.Security;
 using Ralsatra.ApplicationFramework.NH.Persistence;
 using Ident.Infrastructure.Interfaces;
@@ -14,6 +13,7 @@ using Ident.ObjectModel.DataTypes;
 using Ident.ObjectModel.Plugin;
 using Ident.ObjectModel.Profiles;
 using Ident.ObjectModel.Profiles.Assay;
+using Ident.ObjectModel.Enumerations;
 using Ident.PersistenceAccess.Resources;
 
 namespace Ident.PersistenceAccess.Repositories

@@ -14,7 +14,6 @@ namespace Ident.PersistenceAccess.Repositories
     using NHibernate;
     using NHibernate.Criterion;
     using NHibernate.Transform;
-    using Ralsatra.ApplicationFramework.Foundation.AuditTrailLogging;
     using Ralsatra.ApplicationFramework.Foundation.Logging;
     using Ralsatra.ApplicationFramework.Foundation.Security;
     using Ralsatra.ApplicationFramework.Internationalization;

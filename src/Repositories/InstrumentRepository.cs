@@ -3,7 +3,7 @@ using System.Linq;
 using Ident.Infrastructure.Interfaces;
 using Ident.ObjectModel.Instrument;
 using Ident.Infrastructure.Services;
-using Qiagen.ApplicationFramework.NH.Persistence;
+using Ralsatra.ApplicationFramework.NH.Persistence;
 using NHibernate;
 using NHibernate.Criterion;
 

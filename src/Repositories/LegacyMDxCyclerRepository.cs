@@ -2,7 +2,7 @@ using System.Linq;
 
 using NHibernate.Criterion;
 
-using Qiagen.ApplicationFramework.NH.Persistence;
+using Ralsatra.ApplicationFramework.NH.Persistence;
 
 using Ident.ObjectModel.Instrument;
 using NHibernate;

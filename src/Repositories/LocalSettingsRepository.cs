@@ -6,7 +6,7 @@ using Ident.ObjectModel.ApplicationSettings;
 using NHibernate;
 using NHibernate.Criterion;
 
-using Qiagen.ApplicationFramework.NH.Persistence;
+using Ralsatra.ApplicationFramework.NH.Persistence;
 
 namespace Ident.PersistenceAccess.Repositories
 {

@@ -4,8 +4,8 @@ using Ident.Infrastructure.Interfaces;
 
 using NHibernate;
 
-using Qiagen.ApplicationFramework.Foundation.Data;
-using Qiagen.ApplicationFramework.Foundation.Logging;
+using Ralsatra.ApplicationFramework.Foundation.Data;
+using Ralsatra.ApplicationFramework.Foundation.Logging;
 using Ident.PersistenceAccess.Factories;
 
 namespace Ident.PersistenceAccess.Repositories
@@ -20,7 +20,7 @@ namespace Ident.PersistenceAccess.Repositories
     {
         readonly ISessionFactoryProxy _sessionFactoryProxy;
         readonly IArchiveDatabaseService _archiveDatabaseService;
-        readonly IQiagenLoggerFacade _loggerFacade;
+        readonly IRalsatraLoggerFacade _loggerFacade;
         readonly IArchivingUnitOfWorkFactory _archivingUnitOfWorkFactory;
 
         T _productionRepository;
@@ -41,7 +41,7 @@ namespace Ident.PersistenceAccess.Repositories
             get { return _archiveDatabaseService; }
         }
 
-        protected IQiagenLoggerFacade LoggerFacade
+        protected IRalsatraLoggerFacade LoggerFacade
         {
             get { return _loggerFacade; }
         }
@@ -52,7 +52,7 @@ namespace Ident.PersistenceAccess.Repositories
         }
 
         protected MultipleDatabaseRepositoryProxyBase(ISessionFactoryProxy sessionFactoryProxy, IArchiveDatabaseService archiveDatabaseService, 
-            IArchivingUnitOfWorkFactory archivingUnitOfWorkFactory, IQiagenLoggerFacade loggerFacade)
+            IArchivingUnitOfWorkFactory archivingUnitOfWorkFactory, IRalsatraLoggerFacade loggerFacade)
         {
             _sessionFactoryProxy = sessionFactoryProxy;
             _archiveDatabaseService = archiveDatabaseService;

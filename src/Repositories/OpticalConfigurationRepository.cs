@@ -3,7 +3,7 @@ using System.Linq;
 using NHibernate;
 using NHibernate.Criterion;
 
-using Qiagen.ApplicationFramework.NH.Persistence;
+using Ralsatra.ApplicationFramework.NH.Persistence;
 
 using Ident.ObjectModel.Instrument;
 

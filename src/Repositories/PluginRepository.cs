@@ -3,7 +3,6 @@ using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using NHibernate;
 
-using Qiagen.ApplicationFramework.Foundation.Settings;
 
 using Ident.Infrastructure.Interfaces;
 using Ident.ObjectModel.Plugin;

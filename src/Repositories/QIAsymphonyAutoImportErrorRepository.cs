@@ -5,7 +5,7 @@ using Ident.Infrastructure.Services;
 using Ident.ObjectModel.ApplicationErrorMessages;
 using NHibernate;
 using NHibernate.Criterion;
-using Qiagen.ApplicationFramework.NH.Persistence;
+using Ralsatra.ApplicationFramework.NH.Persistence;
 
 namespace Ident.PersistenceAccess.Repositories
 {

@@ -1,7 +1,7 @@
 using System.Linq;
 using Ident.Infrastructure.Interfaces;
 using Ident.ObjectModel.Profiles.Report;
-using Qiagen.ApplicationFramework.NH.Persistence;
+using Ralsatra.ApplicationFramework.NH.Persistence;
 using NHibernate;
 using NHibernate.Criterion;
 

@@ -1,6 +1,6 @@
 using NHibernate;
 
-using Qiagen.ApplicationFramework.NH.Persistence;
+using Ralsatra.ApplicationFramework.NH.Persistence;
 
 using Ident.ObjectModel.Instrument.Rotor;
 

@@ -13,9 +13,7 @@ using Ident.Infrastructure.Interfaces;
 using Ident.ObjectModel.Worklists;
 using Ident.Infrastructure.TransferObjects;
 using Ident.ObjectModel.DataTypes;
-using Ident.ObjectModel.Tests;
-using Ralsatra.ApplicationFramework.Foundation.Hierarchies;
-using Ident.ObjectModel.Samples;
+using Ident.ObjectModel.Enumerations;
 
 namespace Ident.PersistenceAccess.Repositories
 {

@@ -9,11 +9,11 @@ using NHibernate;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Unity.InterceptionExtension;
 
-using Qiagen.ApplicationFramework.Foundation.Exceptions;
-using Qiagen.ApplicationFramework.Foundation.Logging;
-using Qiagen.ApplicationFramework.Foundation.Services;
+using Ralsatra.ApplicationFramework.Foundation.Exceptions;
+using Ralsatra.ApplicationFramework.Foundation.Logging;
+using Ralsatra.ApplicationFramework.Foundation.Services;
 using Ident.PersistenceAccess.Configuration;
-using Ident.PersistenceAccess.Resources.TechnicalMessages;
+using static Ident.PersistenceAccess.Resources.TechnicalMessages;
 
 using Ident.Infrastructure.Interfaces;
 using Ident.Infrastructure.Services;
@@ -56,7 +56,7 @@ namespace Ident.PersistenceAccess.Services
         /// <param name="systemConstantsService">system constants service</param>
         public DatabaseUsageService(
             IEventAggregator eventAggregator,
-            IQiagenLoggerFacade logger,
+            IRalsatraLoggerFacade logger,
             ISessionFactoryProxy sessionFactoryProxy,
             ISystemConstantsService systemConstantsService)
             : base(eventAggregator, logger)
@@ -91,8 +91,8 @@ namespace Ident.PersistenceAccess.Services
                 // The session is closed on both the failure path and the success path below, so no
                 // session stays open when the query throws.
                 session.Close();
-                throw new QiagenException(new
-                Qiagen.ApplicationFramework.Internationalization.QiagenMessage(
+                throw new RalsatraException(new
+                Ralsatra.ApplicationFramework.Internationalization.RalsatraMessage(
                 MessageKeys.DatabaseUsageService_SizeQueryFailed, databaseName, ex), ex);
             }
 
@@ -109,20 +109,20 @@ namespace Ident.PersistenceAccess.Services
             }
             catch (ArgumentNullException ex)
             {
-                throw new QiagenException(new
-                    Qiagen.ApplicationFramework.Internationalization.QiagenMessage(
+                throw new RalsatraException(new
+                    Ralsatra.ApplicationFramework.Internationalization.RalsatraMessage(
                     MessageKeys.DatabaseUsageService_SizeQueryFailed, databaseName, ex));
             }
             catch (FormatException ex)
             {
-                throw new QiagenException(new
-                    Qiagen.ApplicationFramework.Internationalization.QiagenMessage(
+                throw new RalsatraException(new
+                    Ralsatra.ApplicationFramework.Internationalization.RalsatraMessage(
                     MessageKeys.DatabaseUsageService_SizeQueryFailed, databaseName, ex));
             }
             catch (OverflowException ex)
             {
-                throw new QiagenException(new
-                    Qiagen.ApplicationFramework.Internationalization.QiagenMessage(
+                throw new RalsatraException(new
+                    Ralsatra.ApplicationFramework.Internationalization.RalsatraMessage(
                     MessageKeys.DatabaseUsageService_SizeQueryFailed, databaseName, ex));
             }
 

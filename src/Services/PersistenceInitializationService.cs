@@ -17,7 +17,8 @@ namespace Ident.PersistenceAccess.Services
     using Ident.PersistenceAccess.Configuration;
     using Ident.PersistenceAccess.Resources;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Lifetime;
     using Microsoft.Practices.Unity.InterceptionExtension;
 
     using NHibernate.Engine;

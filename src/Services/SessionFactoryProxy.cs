@@ -20,6 +20,9 @@ using NHibernate.Transaction;
 using NHibernate.Type;
 using System;
 using System.Data;
+using System.Data.Common;
+using System.Threading;
+using System.Threading.Tasks;
 using Ralsatra.ApplicationFramework.Foundation.Data;
 using Ralsatra.ApplicationFramework.Foundation.Logging;
 using Ralsatra.ApplicationFramework.NH.Persistence;
@@ -464,7 +467,7 @@ namespace Ident.PersistenceAccess.Services
         /// </returns>
         private ISessionFactory BuildCallBasedFactory(string dataSourceName)
         {
-            Configuration configuration = null;
+            NHibernate.Cfg.Configuration configuration = null;
             // Null and empty names both use the default configuration.
             if (!string.IsNullOrEmpty(dataSourceName))
             {
@@ -502,7 +505,7 @@ namespace Ident.PersistenceAccess.Services
         /// <returns>
         /// a new NHibernate session
         /// </returns>
-        public ISession OpenSession(IDbConnection conn)
+        public ISession OpenSession(DbConnection conn)
         {
             return this.productionFactory.OpenSession(conn);
         }
@@ -714,7 +717,7 @@ namespace Ident.PersistenceAccess.Services
         /// <returns>
         /// a stateless session
         /// </returns>
-        public IStatelessSession OpenStatelessSession(IDbConnection connection)
+        public IStatelessSession OpenStatelessSession(DbConnection connection)
         {
             return this.productionFactory.OpenStatelessSession(connection);
         }
@@ -727,7 +730,7 @@ namespace Ident.PersistenceAccess.Services
         /// <returns>
         /// a created session
         /// </returns>
-        public ISession OpenSession(IDbConnection conn, IInterceptor sessionLocalInterceptor)
+        public ISession OpenSession(DbConnection conn, IInterceptor sessionLocalInterceptor)
         {
             return this.productionFactory.OpenSession(conn, sessionLocalInterceptor);
         }
@@ -755,7 +758,7 @@ namespace Ident.PersistenceAccess.Services
         /// </summary>
         /// <param name="entityName">Name of the entity.</param>
         /// <returns>The collection roles.</returns>
-        public Iesi.Collections.Generic.ISet<string> GetCollectionRolesByEntityParticipant(string entityName)
+        public ISet<string> GetCollectionRolesByEntityParticipant(string entityName)
         {
             return this.productionFactory.GetCollectionRolesByEntityParticipant(entityName);
         }
@@ -879,7 +882,7 @@ namespace Ident.PersistenceAccess.Services
         /// <param name="connectionReleaseMode">The connection release mode.</param>
         /// <returns>The session.</returns>
         public ISession OpenSession(
-            IDbConnection connection,
+            DbConnection connection,
             bool flushBeforeCompletionEnabled,
             bool autoCloseSessionEnabled,
             ConnectionReleaseMode connectionReleaseMode)
@@ -957,6 +960,61 @@ namespace Ident.PersistenceAccess.Services
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="SessionLifetimeEventArgs"/> instance containing the event data.</param>
+        public Task CloseAsync(CancellationToken cancellationToken = default(CancellationToken))
+        {
+            return this.productionFactory.CloseAsync(cancellationToken);
+        }
+
+        public Task EvictAsync(System.Type persistentClass, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            return this.productionFactory.EvictAsync(persistentClass, cancellationToken);
+        }
+
+        public Task EvictAsync(System.Type persistentClass, object id, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            return this.productionFactory.EvictAsync(persistentClass, id, cancellationToken);
+        }
+
+        public Task EvictEntityAsync(string entityName, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            return this.productionFactory.EvictEntityAsync(entityName, cancellationToken);
+        }
+
+        public Task EvictEntityAsync(string entityName, object id, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            return this.productionFactory.EvictEntityAsync(entityName, id, cancellationToken);
+        }
+
+        public Task EvictCollectionAsync(string roleName, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            return this.productionFactory.EvictCollectionAsync(roleName, cancellationToken);
+        }
+
+        public Task EvictCollectionAsync(string roleName, object id, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            return this.productionFactory.EvictCollectionAsync(roleName, id, cancellationToken);
+        }
+
+        public Task EvictQueriesAsync(CancellationToken cancellationToken = default(CancellationToken))
+        {
+            return this.productionFactory.EvictQueriesAsync(cancellationToken);
+        }
+
+        public Task EvictQueriesAsync(string cacheRegion, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            return this.productionFactory.EvictQueriesAsync(cacheRegion, cancellationToken);
+        }
+
+        public ISessionBuilder WithOptions()
+        {
+            return this.productionFactory.WithOptions();
+        }
+
+        public IStatelessSessionBuilder WithStatelessOptions()
+        {
+            return this.productionFactory.WithStatelessOptions();
+        }
+
         private void SessionFactoryProxySessionTerminated(object sender, SessionLifetimeEventArgs e)
         {
             // Runs when the observer reports a session ended. A session that never received a unit

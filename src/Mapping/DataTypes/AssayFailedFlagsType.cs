@@ -8,7 +8,7 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
     /// guarantee that the value isn't changed inadvertently when somebody else introduces a new enum value.
     /// </summary>
     [SuppressMessage( "Microsoft.Naming", "CA1726:UsePreferredTerms", MessageId = "Flags", Justification = "JD: Flags is fine in the Ident terminology." )]
-    public class AssayFailedFlagsType : NHibernate.Type.EnumStringType
+    public class AssayFailedFlagsType : NHibernate.Type.EnumStringType<Ident.ObjectModel.DataTypes.AssayFailedFlags>
     {
     }
 }

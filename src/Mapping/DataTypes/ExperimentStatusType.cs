@@ -5,7 +5,7 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
     /// We have eplicitely defined this type in contrast to the default nhibernate behaviour of saving enums as ints in order to
     /// guarantee that the value isn't changed inadvertently when somebody else introduces a new enum value.
     /// </summary>
-    public class ExperimentStatusType : NHibernate.Type.EnumStringType
+    public class ExperimentStatusType : NHibernate.Type.EnumStringType<Ident.ObjectModel.DataTypes.ExperimentStatus>
     {
     }
 }

@@ -5,10 +5,10 @@ using System.Globalization;
 using System.Linq;
 using NHibernate.SqlTypes;
 using NHibernate.UserTypes;
-using Qiagen.ApplicationFramework.Foundation.Exceptions;
-using Qiagen.ApplicationFramework.Foundation.Utility.Collections;
-using Qiagen.ApplicationFramework.Internationalization;
-using Ident.PersistenceAccess.Resources.ErrorMessages;
+using Ralsatra.ApplicationFramework.Foundation.Exceptions;
+using Ralsatra.ApplicationFramework.Foundation.Utility.Collections;
+using Ralsatra.ApplicationFramework.Internationalization;
+using static Ident.PersistenceAccess.Resources.ErrorMessages;
 
 namespace Ident.PersistenceAccess.Mapping.DataTypes
 {
@@ -52,7 +52,7 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
         /// <param name="names">The aliases of the columns to retrieve the data from the data reader.</param>
         /// <param name="owner">The entity holding the property.</param>
         /// <returns>Returns the created list.</returns>
-        public object NullSafeGet( IDataReader rs, string[] names, object owner )
+        public object NullSafeGet( System.Data.Common.DbDataReader rs, string[] names, NHibernate.Engine.ISessionImplementor session, object owner )
         {
             // Only the first mapped column is read. A database NULL or any non-string value
             // becomes null here and is treated like empty text.
@@ -72,10 +72,10 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
                 // as the separator and matches the format written in NullSafeSet.
                 newlis.AddRange(nimporteQuoi.Select((value) => double.Parse(value, CultureInfo.InvariantCulture)));
 
-                return new QiagenObservableList<double>( newlis );
+                return new RalsatraObservableList<double>( newlis );
             }
 
-            return new QiagenObservableList<double>();
+            return new RalsatraObservableList<double>();
         }
 
 
@@ -85,7 +85,7 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
         /// <param name="cmd">The data command parameters use to write the dataType to.</param>
         /// <param name="value">The value of the entity property.</param>
         /// <param name="index">The index of the parameter.</param>
-        public void NullSafeSet( IDbCommand cmd, object value, int index )
+        public void NullSafeSet( System.Data.Common.DbCommand cmd, object value, int index, NHibernate.Engine.ISessionImplementor session )
         {
             var param = (IDbDataParameter)cmd.Parameters[index];
             if (value == null)
@@ -126,7 +126,7 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
 
             
             // Always returns the mapped list type, whatever IList<double> was passed in.
-            var copy = new QiagenObservableList<double>();
+            var copy = new RalsatraObservableList<double>();
             copy.AddRange(collection);
             return copy;
         }
@@ -190,7 +190,7 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
         {
             get
             {
-                return typeof(QiagenObservableList<double>);
+                return typeof(RalsatraObservableList<double>);
             }
         }
 

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using NHibernate.SqlTypes;
 using NHibernate.UserTypes;
-using Qiagen.ApplicationFramework.Foundation.Exceptions;
-using Qiagen.ApplicationFramework.Foundation.Utility.Collections;
-using Qiagen.ApplicationFramework.Internationalization;
-using Ident.PersistenceAccess.Resources.ErrorMessages;
+using Ralsatra.ApplicationFramework.Foundation.Exceptions;
+using Ralsatra.ApplicationFramework.Foundation.Utility.Collections;
+using Ralsatra.ApplicationFramework.Internationalization;
+using static Ident.PersistenceAccess.Resources.ErrorMessages;
 
 namespace Ident.PersistenceAccess.Mapping.DataTypes
 {
@@ -50,7 +50,7 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
         /// <param name="names">The aliases of the columns to retrieve the data from the data reader.</param>
         /// <param name="owner">The entity holding the property.</param>
         /// <returns>Returns the created list.</returns>
-        public object NullSafeGet( IDataReader rs, string[] names, object owner )
+        public object NullSafeGet( System.Data.Common.DbDataReader rs, string[] names, NHibernate.Engine.ISessionImplementor session, object owner )
         {
             // A database NULL or any non-binary value loads as null. This differs from the
             // comma-separated type, which returns an empty list.
@@ -65,7 +65,7 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
             // bytes are rejected.
             if( data.Length % 8 != 0 )
             {
-                throw new QiagenException( new QiagenMessage( MessageKeys.UnexpetedLength ) );
+                throw new RalsatraException( new RalsatraMessage( MessageKeys.UnexpetedLength ) );
             }
 
             var newList = new List<double>();
@@ -79,7 +79,7 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
                 newList.Add( value );
             }
 
-            return new QiagenObservableList<double>(newList);
+            return new RalsatraObservableList<double>(newList);
         }
 
 
@@ -89,7 +89,7 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
         /// <param name="cmd">The data command parameters use to write the dataType to.</param>
         /// <param name="value">The value of the entity property.</param>
         /// <param name="index">The index of the parameter.</param>
-        public void NullSafeSet( IDbCommand cmd, object value, int index )
+        public void NullSafeSet( System.Data.Common.DbCommand cmd, object value, int index, NHibernate.Engine.ISessionImplementor session )
         {
             {
                 var param = (IDbDataParameter)cmd.Parameters[ index ];
@@ -143,7 +143,7 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
                 return null;
             }
 
-            var copy = new QiagenObservableList<double>();
+            var copy = new RalsatraObservableList<double>();
             copy.AddRange(collection);
             return copy;
         }
@@ -207,7 +207,7 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
             get
             {
                 // Must match the list type created by NullSafeGet and DeepCopy.
-                return typeof(QiagenObservableList<double>);
+                return typeof(RalsatraObservableList<double>);
             }
         }
 

@@ -21,7 +21,7 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
         /// <param name="names">names the column names</param>
         /// <param name="owner">owner the containing entity</param>
         /// <returns>retrieve a instance of the mapped class</returns>
-        public object NullSafeGet(System.Data.IDataReader rs, string[] names, object owner)
+        public object NullSafeGet(System.Data.Common.DbDataReader rs, string[] names, NHibernate.Engine.ISessionImplementor session, object owner)
         {
             // A DBNull column fails the string cast, so a null column gives a null property, never
             // an empty document.
@@ -46,7 +46,7 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
         /// <param name="value">value the object to write.</param>
         /// <param name="index">index statement parameter index.</param>
         /// <returns></returns>
-        public void NullSafeSet(System.Data.IDbCommand cmd, object value, int index)
+        public void NullSafeSet(System.Data.Common.DbCommand cmd, object value, int index, NHibernate.Engine.ISessionImplementor session)
         {
             // The cast assumes the provider's parameters derive from DbParameter; any other
             // parameter type throws InvalidCastException.

@@ -1,0 +1,29 @@
+namespace Ident.ObjectModel.Enumerations
+{
+	public enum TargetDetectionStatus { }
+
+	public enum TargetType { }
+
+	public enum TargetUnit { }
+
+	public enum TestResultsMode { }
+
+	public enum ThermalType { }
+
+	public enum UpstreamStatus { }
+
+	public enum WorkflowType
+	{
+		Manual,
+		Algorithm
+	}
+
+	public enum WorklistRunStatus { }
+
+	public enum WorklistSource
+	{
+		Manual,
+		ProcessControl,
+		Automatic
+	}
+}
