@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using Ident.ObjectModel.DataTypes;
+using Ralsatra.ApplicationFramework.Foundation.Data;
+
+namespace Ident.ObjectModel.Instrument
+{
+	public class InstrumentBase
+	{
+		public virtual int Id { get; set; }
+	}
+
+	public class Cycler : InstrumentBase
+	{
+	}
+
+	public class LegacyMDxCycler
+	{
+		public virtual int Id { get; set; }
+	}
+
+	public class OpticalConfiguration
+	{
+		public virtual int Id { get; set; }
+
+		public virtual string Name { get; set; }
+	}
+
+	public class RotorType
+	{
+		public virtual int Id { get; set; }
+
+		public virtual string Name { get; set; }
+
+		public virtual int RotorGeneId { get; set; }
+
+		public virtual ISet<ReactionVolume> ReactionVolumes { get; set; } = new HashSet<ReactionVolume>();
+	}
+
+	public class ReactionVolume
+	{
+		public virtual int Id { get; set; }
+
+		public virtual double Volume { get; set; }
+	}
+
+	public class FirmwareVersion
+	{
+		public virtual int Id { get; set; }
+	}
+}
+
+namespace Ident.ObjectModel.Instrument.Rotor
+{
+	public class ShootLocation
+	{
+		public virtual int Id { get; set; }
+	}
+}

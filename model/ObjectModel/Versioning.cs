@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+using Ident.ObjectModel.DataTypes;
+using Ralsatra.ApplicationFramework.Foundation.Data;
+
+namespace Ident.ObjectModel.Versioning
+{
+	public class ApplicationVersion
+	{
+		public virtual int Id { get; set; }
+
+		public virtual RalsatraVersion ApplicationNewVersion { get; set; }
+	}
+}
