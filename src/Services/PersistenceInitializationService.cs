@@ -226,7 +226,7 @@ namespace Ident.PersistenceAccess.Services
 
         private void MatchPluginConfigurationToDatabase()
         {
-            if (SecurityConfigurationUtility.AuthenticationActivated)
+            if (!SecurityConfigurationUtility.AuthenticationActivated)
             {
                 var pluginModules = this.pluginManager.AllPlugins;
                 using (this.container.Resolve<IUnitOfWorkFactory>().Create())

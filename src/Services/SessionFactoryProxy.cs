@@ -479,10 +479,10 @@ namespace Ident.PersistenceAccess.Services
             }
 
             // Must be set before BuildSessionFactory, because the factory reads its settings when
-            // it is built. The "web" value makes NHibernate keep the current session in its web
-            // session context. The HasBind and Bind calls in GetFactory act through this context,
+            // it is built. The "call" value makes NHibernate keep the current session in its call
+            // context. The HasBind and Bind calls in GetFactory act through this context,
             // and this setting applies only to factories built in this method.
-            configuration.SetProperty(NHibernate.Cfg.Environment.CurrentSessionContextClass, "web");
+            configuration.SetProperty(NHibernate.Cfg.Environment.CurrentSessionContextClass, "call");
             // A mapping or connection error surfaces here as an exception. In GetFactory no
             // dictionary entry has been added yet when it is thrown, so the next call tries the
             // build again.
@@ -705,7 +705,7 @@ namespace Ident.PersistenceAccess.Services
         /// </returns>
         public ISession GetCurrentSession()
         {
-            // Uses the production factory's own current-session context, not the "web" context set
+            // Uses the production factory's own current-session context, not the "call" context set
             // in BuildCallBasedFactory.
             return this.productionFactory.GetCurrentSession();
         }
