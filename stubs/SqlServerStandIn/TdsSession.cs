@@ -13,12 +13,11 @@ namespace SqlServerStandIn
     /// <summary>Serves one client: PRELOGIN, LOGIN7, SQL batch, RPC, transaction manager and attention messages (MS-TDS 7.4).</summary>
     internal sealed class TdsSession
     {
-        private const byte Batch = 1, Rpc = 3, Reply = 4, Attention = 6, TransactionManager = 14, Login7 = 16, PreLogin = 18;
+        private const byte Batch = 1, Rpc = 3, Reply = 4, Attention = 6, Login7 = 16, PreLogin = 18;
         private const byte DoneToken = 0xFD, DoneProcToken = 0xFE;
         private const ushort DoneError = 0x02, DoneCount = 0x10, DoneAttention = 0x20;
         private const int ErrorClass = 16;
         private static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 }; // SQL_Latin1_General_CP1_CI_AS
-        private static readonly byte[] TransactionId = { 1, 0, 0, 0, 0, 0, 0, 0 };
 
         private readonly Stream stream;
         private readonly string mariaDbServer;
@@ -56,7 +55,6 @@ namespace SqlServerStandIn
                 case Login7: return HandleLogin(p);
                 case Batch: HandleBatch(p); return true;
                 case Rpc: HandleRpc(p); return true;
-                case TransactionManager: HandleTransaction(p); return true;
                 case Attention: Send(w => Done(w, DoneToken, DoneAttention, 0)); return true;
                 default:
                     Send(w => { Error(w, 50000, ErrorClass, "TDS message type " + type + " is not supported"); Done(w, DoneToken, DoneError, 0); });
@@ -170,33 +168,6 @@ namespace SqlServerStandIn
             var marks = new string[values.Count];
             Array.Fill(marks, "?");
             Execute(DoneProcToken, "CALL " + name + "(" + string.Join(", ", marks) + ")", values);
-        }
-
-        private void HandleTransaction(byte[] p)
-        {
-            int pos = BitConverter.ToInt32(p, 0);
-            int request = BitConverter.ToUInt16(p, pos);
-            string sql = request == 5 ? "START TRANSACTION" : request == 7 ? "COMMIT" : request == 8 ? "ROLLBACK" : null;
-            if (sql == null)
-            {
-                Send(w => { Error(w, 50000, ErrorClass, "Transaction manager request " + request + " is not supported"); Done(w, DoneToken, DoneError, 0); });
-                return;
-            }
-            try { using (var cmd = new MySqlCommand(sql, db)) cmd.ExecuteNonQuery(); }
-            catch (Exception e)
-            {
-                Send(w => { Error(w, e is MySqlException m ? m.Number : 50000, ErrorClass, e.Message); Done(w, DoneToken, DoneError, 0); });
-                return;
-            }
-            Send(w =>
-            {
-                // ENVCHANGE 8 (begin) carries the new descriptor; 9 (commit) and 10 (rollback) carry the old one.
-                byte[] newValue = request == 5 ? TransactionId : Array.Empty<byte>(), oldValue = request == 5 ? Array.Empty<byte>() : TransactionId;
-                w.Write((byte)0xE3); w.Write((ushort)(3 + newValue.Length + oldValue.Length));
-                w.Write((byte)(request == 5 ? 8 : request == 7 ? 9 : 10));
-                w.Write((byte)newValue.Length); w.Write(newValue); w.Write((byte)oldValue.Length); w.Write(oldValue);
-                Done(w, DoneToken, 0, 0);
-            });
         }
 
         private void Execute(byte doneToken, string sql, List<object> values)
