@@ -16,6 +16,7 @@ namespace Ident.PersistenceAccess.Example
 		{
 			// NHibernate reads HibernateWithConnectionString.cfg.xml from the working folder.
 			Environment.CurrentDirectory = AppContext.BaseDirectory;
+			using var sqlServer = ProgramContainer.StartSqlServerStandIn();
 			var container = ProgramContainer.Create();
 			ProgramContainer.CreateProductionDatabase(container, true);
 			container.Resolve<IPersistenceInitializationService>().Initialize();

@@ -11,6 +11,7 @@ using MySqlConnector;
 using Ralsatra.ApplicationFramework.Foundation.Data;
 using Ralsatra.ApplicationFramework.Foundation.Logging;
 using Ralsatra.ApplicationFramework.Presentation.Dialogs;
+using SqlServerStandIn;
 using Unity;
 using Unity.Lifetime;
 
@@ -44,6 +45,16 @@ namespace Ident.PersistenceAccess.Example
 			container.RegisterType<IExperimentRepositoryProxy, ExperimentRepositoryProxy>();
 			container.RegisterType<IDatabaseUsageService, DatabaseUsageService>();
 			return container;
+		}
+
+		/// <summary>
+		/// Starts the SQL Server stand-in where the application's settings say.
+		/// </summary>
+		public static TdsEndpoint StartSqlServerStandIn()
+		{
+			var endpoint = new TdsEndpoint(ConfigurationManager.AppSettings["SqlServerStandInAddress"], int.Parse(ConfigurationManager.AppSettings["SqlServerStandInPort"]));
+			endpoint.Start();
+			return endpoint;
 		}
 
 		/// <summary>

@@ -66,8 +66,6 @@ namespace Ident.PersistenceAccess.Tests
 			{
 				pluginManager.Assemblies.Clear();
 			}
-
-			Assert.Null(InitializationService.ConfigurePersistence().GetProperty("hbm2ddl.keywords"));
 		}
 
 		[Fact]

@@ -139,9 +139,9 @@ namespace Ident.PersistenceAccess.Services
         [TagAttribute("ServiceCall")]
         public double GetUsedSpacePercentage(string databaseName)
         {
-            // This is integer arithmetic, so the percentage is truncated to a whole number before
-            // it becomes a double. For example, 5000000 * 100 / 10485760 gives 47, not 47.68.
-            return GetUsedSpace(databaseName) * 100 / MaximumArchiveSize;
+            // The division is done in floating point, so the fraction is kept. For example,
+            // 5000000 * 100 / 10485760 gives 47.68, not 47.
+            return GetUsedSpace(databaseName) * 100d / MaximumArchiveSize;
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using Ident.Infrastructure.Interfaces;
 using Ident.PersistenceAccess.Example;
 using Ralsatra.ApplicationFramework.Foundation.Data;
+using SqlServerStandIn;
 using Unity;
 using Xunit;
 
@@ -15,12 +16,15 @@ namespace Ident.PersistenceAccess.Tests.Harness
 		public ProgramFixture()
 		{
 			Environment.CurrentDirectory = AppContext.BaseDirectory;
+			SqlServer = ProgramContainer.StartSqlServerStandIn();
 			Container = ProgramContainer.Create();
 			ProgramContainer.CreateProductionDatabase(Container, false);
 			Container.Resolve<IPersistenceInitializationService>().Initialize();
 		}
 
 		public IUnityContainer Container { get; private set; }
+
+		public TdsEndpoint SqlServer { get; private set; }
 
 		public T Resolve<T>()
 		{
