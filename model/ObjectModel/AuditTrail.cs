@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Ident.ObjectModel.Experiments;
 using Ralsatra.ApplicationFramework.Internationalization;
 
@@ -40,7 +41,8 @@ namespace Ident.ObjectModel.AuditTrail
 			AuditTrailApplicationID = new AuditTrailApplicationID { ApplicationId = applicationId };
 			Context = context;
 			UserName = userName;
-			MessageInDefaultLanguage = message.Text;
+			MessageKey = message is RalsatraMessage ? ((RalsatraMessage)message).Key : null;
+			MessageInDefaultLanguage = message.GetText(CultureInfo.InvariantCulture);
 			ExperimentId = experimentId;
 			ExperimentName = experimentName;
 			SignatureRelated = signatureRelated;
@@ -91,18 +93,22 @@ namespace Ident.ObjectModel.Definitions
 	/// </summary>
 	public static class Queries
 	{
-		public const string ReadAllAuditTrailsQuery = "";
+		public const string ReadAllAuditTrailsQuery =
+			"SELECT m.Id AS Id, m.TimeStamp AS TimeStamp, m.Context AS Context, m.UserName AS UserName, m.ExperimentId AS ExperimentId, " +
+			"a.Id AS ApplicationRowId, a.ApplicationId AS ApplicationId, m.ExperimentName AS ExperimentName, m.MessageId AS MessageId, " +
+			"m.MessageKey AS MessageKey, m.MessageInDefaultLanguage AS MessageInDefaultLanguage, m.SignatureRelated AS SignatureRelated " +
+			"FROM AuditTrailMessage m INNER JOIN AuditTrailApplicationID a ON a.Id = m.AuditTrailApplicationID";
 		public const string WhereClause = " WHERE ";
 		public const string QueryFilterSeparator = " AND ";
-		public const string ApplicationIdFilterQuery = "";
-		public const string ContextInformationFilterQuery = "";
-		public const string DateFilterQuery = "";
-		public const string ExperimentIdFilterQuery = "";
-		public const string ExperimentIdNotFilterQuery = "";
-		public const string ExperimentNameFilterQuery = "";
-		public const string MessageIdFilterQuery = "";
-		public const string SignatureFilterQuery = "";
-		public const string UserNameFilterQuery = "";
+		public const string ApplicationIdFilterQuery = "a.ApplicationId = :ApplicationId";
+		public const string ContextInformationFilterQuery = "m.Context IN (:Context)";
+		public const string DateFilterQuery = "m.TimeStamp >= :DateFrom AND m.TimeStamp <= :DateTo";
+		public const string ExperimentIdFilterQuery = "m.ExperimentId = :ExperimentId";
+		public const string ExperimentIdNotFilterQuery = "m.ExperimentId IS NULL";
+		public const string ExperimentNameFilterQuery = "m.ExperimentName = :ExperimentName";
+		public const string MessageIdFilterQuery = "m.MessageId = :MessageId";
+		public const string SignatureFilterQuery = "m.SignatureRelated = :SignatureRelated";
+		public const string UserNameFilterQuery = "m.UserName = :UserName";
 		public const string DateFrom = "DateFrom";
 		public const string DateTo = "DateTo";
 		public const string QueryApplicationID = "ApplicationId";
