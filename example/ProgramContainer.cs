@@ -38,6 +38,16 @@ namespace Ident.PersistenceAccess.Example
 			container.RegisterType<IPersistenceInitializationService, PersistenceInitializationService>(new ContainerControlledLifetimeManager());
 			container.RegisterType<IApplicationVersionRepository, ApplicationVersionRepository>();
 			container.RegisterType<IPluginRepository, PluginRepository>();
+			container.RegisterType<ISystemSettingsRepository, SystemSettingsRepository>();
+			container.RegisterType<IInstrumentRepository, InstrumentRepository>();
+			container.RegisterType<ILegacyMDxCyclerRepository, LegacyMDxCyclerRepository>();
+			container.RegisterType<IOpticalConfigurationRepository, OpticalConfigurationRepository>();
+			container.RegisterType<IRotorTypeRepository, RotorTypeRepository>();
+			container.RegisterType<IShootLocationRepository, ShootLocationRepository>();
+			container.RegisterType<IFirmwareVersionRepository, FirmwareVersionRepository>();
+			container.RegisterType<ILocalSettingsRepository, LocalSettingsRepository>();
+			container.RegisterType<IQIAsymphonyAutoImportErrorRepository, QIAsymphonyAutoImportErrorRepository>();
+			container.RegisterType<IReportProfileRepository, ReportProfileRepository>();
 			container.RegisterType<IExperimentRepositoryFactory, ExperimentRepositoryFactory>();
 			container.RegisterType<IAuditTrailRepositoryFactory, AuditTrialRepositoryFactory>();
 			container.RegisterType<IArchivingUnitOfWorkFactory, ArchivingUnitOfWorkFactory>();

@@ -8,6 +8,12 @@ namespace Ident.ObjectModel.Instrument
 	public class InstrumentBase
 	{
 		public virtual int Id { get; set; }
+
+		public virtual string SerialNumber { get; set; }
+
+		public virtual Guid OwningApplication { get; set; }
+
+		public virtual bool Enabled { get; set; }
 	}
 
 	public class Cycler : InstrumentBase
@@ -17,11 +23,15 @@ namespace Ident.ObjectModel.Instrument
 	public class LegacyMDxCycler
 	{
 		public virtual int Id { get; set; }
+
+		public virtual string SerialNumber { get; set; }
 	}
 
 	public class OpticalConfiguration
 	{
 		public virtual int Id { get; set; }
+
+		public virtual int OpticalId { get; set; }
 
 		public virtual string Name { get; set; }
 	}

@@ -8,6 +8,8 @@ namespace Ident.ObjectModel.Profiles.Report
 	public class ReportProfile
 	{
 		public virtual int Id { get; set; }
+
+		public virtual string Name { get; set; }
 	}
 }
 
