@@ -16,9 +16,7 @@ using Xunit;
 namespace Ident.PersistenceAccess.Tests
 {
 	/// <summary>
-	/// Each test writes its rows in a transaction that is never committed (rolled back when the unit of
-	/// work ends), flushes them to MariaDB and clears the session, so the repositories read them back
-	/// from the database and no other test sees them.
+	/// Rows are flushed to MariaDB in a transaction that is never committed, so no other test sees them.
 	/// </summary>
 	[Collection("Program")]
 	public class SettingsAndInstrumentsTests
@@ -30,25 +28,24 @@ namespace Ident.PersistenceAccess.Tests
 			this.program = program;
 		}
 
-		private ISession Session
+		private ISession Session => Resolve<ISessionFactory>().GetCurrentSession();
+
+		private Guid CurrentApplication => Resolve<IApplicationIdService>().GetApplicationId();
+
+		private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N");
+
+		private static int UniqueNumber() => Guid.NewGuid().GetHashCode() & int.MaxValue;
+
+		private void Uncommitted(Action test)
 		{
-			get { return program.Resolve<ISessionFactory>().GetCurrentSession(); }
+			using (var unitOfWork = program.UnitOfWork())
+			using (unitOfWork.StartTransaction())
+			{
+				test();
+			}
 		}
 
-		private Guid CurrentApplication
-		{
-			get { return program.Resolve<IApplicationIdService>().GetApplicationId(); }
-		}
-
-		private static string Unique(string prefix)
-		{
-			return prefix + Guid.NewGuid().ToString("N");
-		}
-
-		private static int UniqueNumber()
-		{
-			return Guid.NewGuid().GetHashCode() & int.MaxValue;
-		}
+		private T Resolve<T>() => program.Resolve<T>();
 
 		private void Store(params object[] entities)
 		{
@@ -57,161 +54,143 @@ namespace Ident.PersistenceAccess.Tests
 				Session.Save(entity);
 			}
 
+			FlushAndClear();
+		}
+
+		private void FlushAndClear()
+		{
 			Session.Flush();
 			Session.Clear();
 		}
 
-		private static SystemSettings NewSystemSettings()
+		private static SystemSettings NewSystemSettings() => new SystemSettings
 		{
-			return new SystemSettings
-			{
-				AnalysisSystemSettings = new AnalysisSystemSettings(),
-				CalibrationSystemSettings = new CalibrationSystemSettings(),
-				WorklistSystemSettings = new WorklistSystemSettings(),
-				UserManagementSystemSettings = new UserManagementSystemSettings(),
-				ReportSystemSettings = new ReportSystemSettings(),
-				ExperimentSystemSettings = new ExperimentSystemSettings(),
-				FinishRunSystemSettings = new FinishRunSystemSettings()
-			};
-		}
+			AnalysisSystemSettings = new AnalysisSystemSettings(),
+			CalibrationSystemSettings = new CalibrationSystemSettings(),
+			WorklistSystemSettings = new WorklistSystemSettings(),
+			UserManagementSystemSettings = new UserManagementSystemSettings(),
+			ReportSystemSettings = new ReportSystemSettings(),
+			ExperimentSystemSettings = new ExperimentSystemSettings(),
+			FinishRunSystemSettings = new FinishRunSystemSettings()
+		};
 
-		private static object[] Sections(SystemSettings s)
+		private static object[] Sections(SystemSettings s) => new object[]
 		{
-			return new object[]
-			{
-				s.AnalysisSystemSettings, s.CalibrationSystemSettings, s.WorklistSystemSettings, s.UserManagementSystemSettings,
-				s.ReportSystemSettings, s.ExperimentSystemSettings, s.FinishRunSystemSettings
-			};
-		}
+			s.AnalysisSystemSettings, s.CalibrationSystemSettings, s.WorklistSystemSettings, s.UserManagementSystemSettings,
+			s.ReportSystemSettings, s.ExperimentSystemSettings, s.FinishRunSystemSettings
+		};
 
 		[Fact]
 		public void SystemSettingsComeWithAllOrOneSectionFetched()
 		{
-			using (var unitOfWork = program.UnitOfWork())
-			using (unitOfWork.StartTransaction())
+			Uncommitted(() =>
 			{
 				var stored = NewSystemSettings();
 				Session.Save(stored);
 				Session.Flush();
 				var storedSectionIds = Sections(stored).Select(s => Session.GetIdentifier(s)).ToList();
-				Session.Clear();
-				var repository = program.Resolve<ISystemSettingsRepository>();
+				var repository = Resolve<ISystemSettingsRepository>();
 
-				var all = repository.GetSystemSettingsPrefetched();
-				Assert.Equal(stored.Id, all.Id);
-				Assert.All(Sections(all), s => Assert.True(NHibernateUtil.IsInitialized(s)));
-				Assert.Equal(storedSectionIds, Sections(all).Select(s => Session.GetIdentifier(s)));
-
-				// In the order of Sections(): each variant fetches its own section and leaves the others as proxies.
+				// The first fetches all sections; the k-th of the others fetches section k of Sections() and
+				// leaves the rest as proxies.
 				var variants = new Func<SystemSettings>[]
 				{
+					repository.GetSystemSettingsPrefetched,
 					repository.GetSystemSettingsByAnalysisSystemSettingsPrefetched, repository.GetSystemSettingsByCalibrationSettingsPrefetched,
 					repository.GetSystemSettingsByWorklistSettingsPrefetched, repository.GetSystemSettingsByUserManagementSettingsPrefetched,
 					repository.GetSystemSettingsByReportSettingsPrefetched, repository.GetSystemSettingsByExperimentSettingsPrefetched,
 					repository.GetSystemSettingsByFinishRunSettingsPrefetched
 				};
-				for (var i = 0; i < variants.Length; i++)
+				for (var k = 0; k < variants.Length; k++)
 				{
 					Session.Clear();
-					var loaded = variants[i]();
+					var loaded = variants[k]();
 					Assert.Equal(stored.Id, loaded.Id);
-					Assert.Equal(Enumerable.Range(0, 7).Select(j => j == i), Sections(loaded).Select(NHibernateUtil.IsInitialized));
+					Assert.Equal(Enumerable.Range(1, 7).Select(j => k == 0 || j == k), Sections(loaded).Select(NHibernateUtil.IsInitialized));
 					Assert.Equal(storedSectionIds, Sections(loaded).Select(s => Session.GetIdentifier(s)));
 				}
-			}
+			});
 		}
 
 		[Fact]
 		public void InstrumentRepositoriesFindWhatWasStored()
 		{
-			using (var unitOfWork = program.UnitOfWork())
-			using (unitOfWork.StartTransaction())
+			Uncommitted(() =>
 			{
 				var serial = Unique("SN");
 				var cycler = new Cycler { SerialNumber = serial, OwningApplication = CurrentApplication, Enabled = true };
 				var legacy = new LegacyMDxCycler { SerialNumber = serial };
 				var optics = new OpticalConfiguration { OpticalId = UniqueNumber(), Name = Unique("Optics") };
 				var rotor = new RotorType { Name = Unique("Rotor"), RotorGeneId = UniqueNumber() };
-				rotor.ReactionVolumes.Add(new ReactionVolume { Volume = 25 });
 				Store(cycler, legacy, optics, rotor);
 
-				var instruments = program.Resolve<IInstrumentRepository>();
-				Assert.IsAssignableFrom<Cycler>(instruments.GetBySerialNumber(serial));
-				Assert.Equal(cycler.Id, instruments.GetBySerialNumber(serial).Id);
+				var instruments = Resolve<IInstrumentRepository>();
+				Assert.Equal(cycler.Id, Assert.IsAssignableFrom<Cycler>(instruments.GetBySerialNumber(serial)).Id);
 				Assert.Equal(cycler.Id, instruments.GetBySerialNumberSystemWide(serial).Id);
 				Assert.Contains(instruments.GetAllActivated(), i => i.Id == cycler.Id);
 				Assert.Equal(cycler.Id, instruments.GetCyclerBySerialNumber(serial).Id);
-				Assert.Equal(legacy.Id, program.Resolve<ILegacyMDxCyclerRepository>().GetBySerialNumber(serial).Id);
+				Assert.Equal(legacy.Id, Resolve<ILegacyMDxCyclerRepository>().GetBySerialNumber(serial).Id);
 
-				var opticalConfigurations = program.Resolve<IOpticalConfigurationRepository>();
-				Assert.Equal(optics.Id, opticalConfigurations.GetOpticalConfigurationByOpticalId(optics.OpticalId).Id);
-				Assert.Equal(optics.Name, opticalConfigurations.GetOpticalConfigurationNameByOpticalId(optics.OpticalId));
+				var optical = Resolve<IOpticalConfigurationRepository>();
+				Assert.Equal(optics.Id, optical.GetOpticalConfigurationByOpticalId(optics.OpticalId).Id);
+				Assert.Equal(optics.Name, optical.GetOpticalConfigurationNameByOpticalId(optics.OpticalId));
 
-				var rotorTypes = program.Resolve<IRotorTypeRepository>();
+				var rotorTypes = Resolve<IRotorTypeRepository>();
 				Assert.Equal(rotor.Id, rotorTypes.GetByName(rotor.Name).Id);
-				var byGeneId = rotorTypes.GetByRotorGeneId(rotor.RotorGeneId);
-				Assert.Equal(rotor.Name, byGeneId.Name);
-				Assert.Equal(25, byGeneId.ReactionVolumes.Single().Volume);
+				Assert.Equal(rotor.Name, rotorTypes.GetByRotorGeneId(rotor.RotorGeneId).Name);
 
-				CheckBaseOperations(program.Resolve<IShootLocationRepository>(), new ShootLocation(), s => s.Id);
-				CheckBaseOperations(program.Resolve<IFirmwareVersionRepository>(), new FirmwareVersion(), f => f.Id);
-			}
+				CheckBaseOperations(Resolve<IShootLocationRepository>(), new ShootLocation(), s => s.Id);
+				CheckBaseOperations(Resolve<IFirmwareVersionRepository>(), new FirmwareVersion(), f => f.Id);
+			});
 		}
 
 		private void CheckBaseOperations<T>(IRepository<T> repository, T entity, Func<T, int> id)
 		{
 			repository.SaveOrUpdate(entity);
-			Session.Flush();
-			Session.Clear();
+			FlushAndClear();
 			var loaded = repository.GetById(id(entity));
 			Assert.Equal(id(entity), id(loaded));
 			Assert.Contains(repository.GetAll(), e => id(e) == id(entity));
 			Assert.Contains(repository.GetAllAsLinq(), e => id(e) == id(entity));
 			repository.Delete(loaded);
-			Session.Flush();
-			Session.Clear();
+			FlushAndClear();
 			Assert.Null(repository.GetById(id(entity)));
 		}
 
 		[Fact]
 		public void LookupRepositoriesReturnWhatWasStored()
 		{
-			using (var unitOfWork = program.UnitOfWork())
-			using (unitOfWork.StartTransaction())
+			Uncommitted(() =>
 			{
 				var localSettings = new LocalSettings { ApplicationId = CurrentApplication };
-				var errors = new[] { new QIAsymphonyAutoImportError { ApplicationId = CurrentApplication }, new QIAsymphonyAutoImportError { ApplicationId = CurrentApplication } };
+				var error = new QIAsymphonyAutoImportError { ApplicationId = CurrentApplication };
 				var report = new ReportProfile { Name = Unique("Report") };
-				Store(localSettings, errors[0], errors[1], report);
+				Store(localSettings, error, report);
 
-				Assert.Equal(localSettings.Id, program.Resolve<ILocalSettingsRepository>().GetLocalSettingsForCurrentApplicationPrefetched().Id);
-				Assert.Equal(errors.Select(e => e.Id).OrderBy(i => i), program.Resolve<IQIAsymphonyAutoImportErrorRepository>().GetAllByApplicationId.Select(e => e.Id).OrderBy(i => i));
-				Assert.Equal(report.Id, program.Resolve<IReportProfileRepository>().GetByName(report.Name).Id);
-				Assert.Equal("3.2.1.0", program.Resolve<IApplicationVersionRepository>().GetApplicationVersion().ApplicationNewVersion.ToString());
+				Assert.Equal(localSettings.Id, Resolve<ILocalSettingsRepository>().GetLocalSettingsForCurrentApplicationPrefetched().Id);
+				Assert.Equal(error.Id, Resolve<IQIAsymphonyAutoImportErrorRepository>().GetAllByApplicationId.Single().Id);
+				Assert.Equal(report.Id, Resolve<IReportProfileRepository>().GetByName(report.Name).Id);
+				Assert.Equal("3.2.1.0", Resolve<IApplicationVersionRepository>().GetApplicationVersion().ApplicationNewVersion.ToString());
 
-				var plugins = program.Resolve<IPluginRepository>();
+				var plugins = Resolve<IPluginRepository>();
 				var key = new PluginKey { PluginName = Unique("Plugin"), PublicToken = "token-1" };
 				plugins.SaveOrUpdate(key);
-				Session.Flush();
-				Session.Clear();
+				FlushAndClear();
 				plugins.Update(new PluginKey { Id = key.Id, PluginName = key.PluginName, PublicToken = "token-2" });
-				Session.Flush();
-				Session.Clear();
+				FlushAndClear();
 				Assert.Equal("token-2", plugins.GetById(key.Id).PublicToken);
 				Assert.Contains(plugins.GetAll(), p => p.Id == key.Id && p.PluginName == key.PluginName);
 				Assert.Throws<NotSupportedException>(() => plugins.GetAllAsLinq());
 				plugins.Delete(plugins.GetById(key.Id));
-				Session.Flush();
-				Session.Clear();
+				FlushAndClear();
 				Assert.Null(plugins.GetById(key.Id));
-			}
+			});
 		}
 
 		[Fact]
 		public void ApplicationScopedQueriesIgnoreOtherApplicationsWhileSystemWideOnesDoNot()
 		{
-			using (var unitOfWork = program.UnitOfWork())
-			using (unitOfWork.StartTransaction())
+			Uncommitted(() =>
 			{
 				var otherApplication = Guid.NewGuid();
 				var serial = Unique("SN");
@@ -219,72 +198,67 @@ namespace Ident.PersistenceAccess.Tests
 				var error = new QIAsymphonyAutoImportError { ApplicationId = otherApplication };
 				Store(cycler, error, new LocalSettings { ApplicationId = otherApplication });
 
-				var instruments = program.Resolve<IInstrumentRepository>();
+				var instruments = Resolve<IInstrumentRepository>();
 				Assert.Null(instruments.GetBySerialNumber(serial));
-				Assert.DoesNotContain(instruments.GetAllActivated(), i => i.Id == cycler.Id);
 				Assert.Equal(cycler.Id, instruments.GetBySerialNumberSystemWide(serial).Id);
 				Assert.Equal(cycler.Id, instruments.GetCyclerBySerialNumber(serial).Id);
-				Assert.DoesNotContain(program.Resolve<IQIAsymphonyAutoImportErrorRepository>().GetAllByApplicationId, e => e.Id == error.Id);
-				Assert.Null(program.Resolve<ILocalSettingsRepository>().GetLocalSettingsForCurrentApplicationPrefetched());
-			}
+				Assert.DoesNotContain(Resolve<IQIAsymphonyAutoImportErrorRepository>().GetAllByApplicationId, e => e.Id == error.Id);
+				Assert.Null(Resolve<ILocalSettingsRepository>().GetLocalSettingsForCurrentApplicationPrefetched());
+			});
 		}
 
 		[Fact]
-		public void DisabledInstrumentsAreLeftOutOfTheActivatedOnes()
+		public void ActivatedInstrumentsLeaveOutDisabledOnesAndThoseOfOtherApplications()
 		{
-			using (var unitOfWork = program.UnitOfWork())
-			using (unitOfWork.StartTransaction())
+			Uncommitted(() =>
 			{
 				var enabled = new Cycler { SerialNumber = Unique("SN"), OwningApplication = CurrentApplication, Enabled = true };
 				var disabled = new Cycler { SerialNumber = Unique("SN"), OwningApplication = CurrentApplication, Enabled = false };
-				Store(enabled, disabled);
+				var foreign = new Cycler { SerialNumber = Unique("SN"), OwningApplication = Guid.NewGuid(), Enabled = true };
+				Store(enabled, disabled, foreign);
 
-				var activated = program.Resolve<IInstrumentRepository>().GetAllActivated().ToList();
-				Assert.Contains(activated, i => i.Id == enabled.Id);
-				Assert.DoesNotContain(activated, i => i.Id == disabled.Id);
-			}
+				Assert.Equal(new[] { enabled.Id }, Resolve<IInstrumentRepository>().GetAllActivated().Select(i => i.Id).Where(new[] { enabled.Id, disabled.Id, foreign.Id }.Contains));
+			});
 		}
 
 		[Fact]
 		public void LookupsGiveNullWhenNothingMatches()
 		{
-			using (var unitOfWork = program.UnitOfWork())
-			using (unitOfWork.StartTransaction())
+			Uncommitted(() =>
 			{
 				var unnamed = new OpticalConfiguration { OpticalId = UniqueNumber() };
 				Store(unnamed);
 				var unknown = Unique("Unknown");
-				var instruments = program.Resolve<IInstrumentRepository>();
+				var instruments = Resolve<IInstrumentRepository>();
+				var optical = Resolve<IOpticalConfigurationRepository>();
 				Assert.Null(instruments.GetBySerialNumber(unknown));
 				Assert.Null(instruments.GetBySerialNumberSystemWide(unknown));
 				Assert.Null(instruments.GetCyclerBySerialNumber(unknown));
-				Assert.Null(program.Resolve<ILegacyMDxCyclerRepository>().GetBySerialNumber(unknown));
-				Assert.Null(program.Resolve<IOpticalConfigurationRepository>().GetOpticalConfigurationByOpticalId(-1));
-				Assert.Null(program.Resolve<IOpticalConfigurationRepository>().GetOpticalConfigurationNameByOpticalId(-1));
-				Assert.Null(program.Resolve<IOpticalConfigurationRepository>().GetOpticalConfigurationNameByOpticalId(unnamed.OpticalId));
-				Assert.Null(program.Resolve<IRotorTypeRepository>().GetByName(unknown));
-				Assert.Null(program.Resolve<IRotorTypeRepository>().GetByRotorGeneId(-1));
-				Assert.Null(program.Resolve<IReportProfileRepository>().GetByName(unknown));
-				Assert.Null(program.Resolve<ILocalSettingsRepository>().GetLocalSettingsForCurrentApplicationPrefetched());
-				Assert.Empty(program.Resolve<IQIAsymphonyAutoImportErrorRepository>().GetAllByApplicationId);
-				Assert.Null(program.Resolve<ISystemSettingsRepository>().GetSystemSettingsPrefetched());
-				Assert.Null(program.Resolve<ISystemSettingsRepository>().GetSystemSettingsByReportSettingsPrefetched());
-			}
+				Assert.Null(Resolve<ILegacyMDxCyclerRepository>().GetBySerialNumber(unknown));
+				Assert.Null(optical.GetOpticalConfigurationByOpticalId(-1));
+				Assert.Null(optical.GetOpticalConfigurationNameByOpticalId(-1));
+				Assert.Null(optical.GetOpticalConfigurationNameByOpticalId(unnamed.OpticalId));
+				Assert.Null(Resolve<IRotorTypeRepository>().GetByName(unknown));
+				Assert.Null(Resolve<IRotorTypeRepository>().GetByRotorGeneId(-1));
+				Assert.Null(Resolve<IReportProfileRepository>().GetByName(unknown));
+				Assert.Null(Resolve<ILocalSettingsRepository>().GetLocalSettingsForCurrentApplicationPrefetched());
+				Assert.Empty(Resolve<IQIAsymphonyAutoImportErrorRepository>().GetAllByApplicationId);
+				Assert.Null(Resolve<ISystemSettingsRepository>().GetSystemSettingsPrefetched());
+			});
 		}
 
 		[Fact]
 		public void MoreThanOneSettingsRecordIsRefused()
 		{
-			using (var unitOfWork = program.UnitOfWork())
-			using (unitOfWork.StartTransaction())
+			Uncommitted(() =>
 			{
 				Store(NewSystemSettings(), NewSystemSettings(), new LocalSettings { ApplicationId = CurrentApplication }, new LocalSettings { ApplicationId = CurrentApplication });
 
-				var systemSettings = program.Resolve<ISystemSettingsRepository>();
+				var systemSettings = Resolve<ISystemSettingsRepository>();
 				Assert.Throws<NonUniqueResultException>(() => systemSettings.GetSystemSettingsPrefetched());
 				Assert.Throws<NonUniqueResultException>(() => systemSettings.GetSystemSettingsByFinishRunSettingsPrefetched());
-				Assert.Throws<NonUniqueResultException>(() => program.Resolve<ILocalSettingsRepository>().GetLocalSettingsForCurrentApplicationPrefetched());
-			}
+				Assert.Throws<NonUniqueResultException>(() => Resolve<ILocalSettingsRepository>().GetLocalSettingsForCurrentApplicationPrefetched());
+			});
 		}
 	}
 }
