@@ -53,6 +53,7 @@ namespace Ident.PersistenceAccess.Tests
 			Assert.Contains("Initial Catalog=ident_production", InitializationService.GetConnectionStringFor(null));
 			Assert.True(InitializationService.IsProductionDatabaseName("IDENT_Production"));
 			Assert.False(InitializationService.IsProductionDatabaseName("ident_archive_x"));
+			Assert.Null(InitializationService.ConfigurePersistence().GetClassMapping(typeof(PluginMeasurement)));
 
 			var pluginManager = (PluginManager)program.Resolve<IPluginManager>();
 			pluginManager.Assemblies.Add(typeof(StartupTests).Assembly);
@@ -60,7 +61,7 @@ namespace Ident.PersistenceAccess.Tests
 			{
 				var configuration = InitializationService.ConfigurePersistence("ident_archive_x");
 				Assert.Contains("Initial Catalog=ident_archive_x", configuration.GetProperty("connection.connection_string"));
-				Assert.Equal("none", configuration.GetProperty("hbm2ddl.keywords"));
+				Assert.NotNull(configuration.GetClassMapping(typeof(PluginMeasurement)));
 			}
 			finally
 			{
