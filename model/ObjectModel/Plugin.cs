@@ -47,5 +47,7 @@ namespace Ident.ObjectModel.Plugin
 	public class AssayPluginDatabase
 	{
 		public virtual int Id { get; set; }
+
+		public virtual PluginKey RequiredAssayPlugin { get; set; }
 	}
 }
