@@ -298,7 +298,7 @@ namespace Ident.PersistenceAccess.Repositories
         {
             return Session.CreateQuery(@"select distinct ap.Name from AssayProfile ap 
                     where ap.ApplicationMode.Name = :applicationMode")
-                            .SetParameter("applicationMode", applicationMode)
+                            .SetParameter("applicationMode", applicationMode.Name)
                             .List<string>();
         }
 
