@@ -38,6 +38,7 @@ namespace Ident.PersistenceAccess.Example
 			container.RegisterType<IPersistenceInitializationService, PersistenceInitializationService>(new ContainerControlledLifetimeManager());
 			container.RegisterType<IApplicationVersionRepository, ApplicationVersionRepository>();
 			container.RegisterType<IPluginRepository, PluginRepository>();
+			container.RegisterType<IAssayProfileRepository, AssayProfileRepository>();
 			container.RegisterType<IExperimentRepositoryFactory, ExperimentRepositoryFactory>();
 			container.RegisterType<IAuditTrailRepositoryFactory, AuditTrialRepositoryFactory>();
 			container.RegisterType<IArchivingUnitOfWorkFactory, ArchivingUnitOfWorkFactory>();
