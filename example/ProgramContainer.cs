@@ -49,6 +49,7 @@ namespace Ident.PersistenceAccess.Example
 			container.RegisterType<ILocalSettingsRepository, LocalSettingsRepository>();
 			container.RegisterType<IQIAsymphonyAutoImportErrorRepository, QIAsymphonyAutoImportErrorRepository>();
 			container.RegisterType<IReportProfileRepository, ReportProfileRepository>();
+			container.RegisterType<IAssayProfileRepository, AssayProfileRepository>();
 			container.RegisterType<IExperimentRepositoryFactory, ExperimentRepositoryFactory>();
 			container.RegisterType<IAuditTrailRepositoryFactory, AuditTrialRepositoryFactory>();
 			container.RegisterType<IArchivingUnitOfWorkFactory, ArchivingUnitOfWorkFactory>();
