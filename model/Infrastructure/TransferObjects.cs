@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Ident.ObjectModel.AuditTrail;
+using Ident.ObjectModel.DataTypes;
 
 namespace Ident.Infrastructure.TransferObjects
 {
@@ -18,6 +19,10 @@ namespace Ident.Infrastructure.TransferObjects
 		public virtual DateTime StartDate { get; set; }
 
 		public virtual DateTime EndDate { get; set; }
+
+		public virtual string ExperimentName { get; set; }
+
+		public virtual AssayReleaseStatus? ReleaseStatus { get; set; }
 	}
 
 	public class AuditTrailContextItem

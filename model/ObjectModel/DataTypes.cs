@@ -10,15 +10,28 @@ namespace Ident.ObjectModel.DataTypes
 
 	public enum ApprovalStatus { }
 
-	public enum ArchivalStatus { }
+	public enum ArchivalStatus
+	{
+		NotArchived,
+		Archived
+	}
 
 	public enum AssayCompatibilityType { }
 
 	public enum AssayFailedFlags { }
 
-	public enum AssayReleaseStatus { }
+	public enum AssayReleaseStatus
+	{
+		Unreleased,
+		Released
+	}
 
-	public enum AssayStatus { }
+	public enum AssayStatus
+	{
+		Running,
+		Finished,
+		ProtocolEditCycle
+	}
 
 	public enum CoefficientType { }
 
