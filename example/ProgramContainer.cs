@@ -42,6 +42,7 @@ namespace Ident.PersistenceAccess.Example
 			container.RegisterType<IAuditTrailRepositoryFactory, AuditTrialRepositoryFactory>();
 			container.RegisterType<IArchivingUnitOfWorkFactory, ArchivingUnitOfWorkFactory>();
 			container.RegisterType<IExperimentRepositoryProxy, ExperimentRepositoryProxy>();
+			container.RegisterType<IExperimentHeaderRepository, ExperimentHeaderRepository>();
 			container.RegisterType<IDatabaseUsageService, DatabaseUsageService>();
 			return container;
 		}
