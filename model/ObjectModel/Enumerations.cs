@@ -18,7 +18,11 @@ namespace Ident.ObjectModel.Enumerations
 		Algorithm
 	}
 
-	public enum WorklistRunStatus { }
+	public enum WorklistRunStatus
+	{
+		Open,
+		Finished
+	}
 
 	public enum WorklistSource
 	{

@@ -26,6 +26,25 @@ namespace Ident.ObjectModel.Instrument
 		public virtual string Name { get; set; }
 	}
 
+	/// <summary>
+	/// An actuator at a physical location with the optical channels it supports.
+	/// </summary>
+	public class PhysicalActuator
+	{
+		public virtual int Id { get; set; }
+
+		public virtual int PhysicalLocationIdentifier { get; set; }
+
+		public virtual ISet<PhysicalOpticalConfiguration> PhysicalOpticalConfiguration { get; set; } = new HashSet<PhysicalOpticalConfiguration>();
+	}
+
+	public class PhysicalOpticalConfiguration
+	{
+		public virtual int Id { get; set; }
+
+		public virtual int Channel { get; set; }
+	}
+
 	public class RotorType
 	{
 		public virtual int Id { get; set; }

@@ -11,6 +11,21 @@ namespace Ident.ObjectModel.Profiles.Report
 	}
 }
 
+namespace Ident.ObjectModel.Profiles.Test
+{
+	public class TestProfile
+	{
+		public virtual int Id { get; set; }
+
+		public virtual GeneticTest GeneticTest { get; set; }
+	}
+
+	public class GeneticTest
+	{
+		public virtual string Name { get; set; }
+	}
+}
+
 namespace Ident.ObjectModel.Profiles.Assay
 {
 	using Ident.ObjectModel.Plugin;
