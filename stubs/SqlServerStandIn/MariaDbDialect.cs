@@ -1,0 +1,19 @@
+// Stand-in for SQL Server that hands the work on to MariaDB: NHibernate dialect that knows MariaDB's TO_CHAR.
+using NHibernate;
+using NHibernate.Dialect;
+using NHibernate.Dialect.Function;
+
+namespace SqlServerStandIn
+{
+    /// <summary>
+    /// MySQL 5.7 dialect that also declares TO_CHAR (MariaDB 10.6 and later), so that HQL may select it:
+    /// NHibernate refuses a function of unknown type in a select clause.
+    /// </summary>
+    public class MariaDbDialect : MySQL57Dialect
+    {
+        public MariaDbDialect()
+        {
+            RegisterFunction("to_char", new StandardSQLFunction("to_char", NHibernateUtil.String));
+        }
+    }
+}
