@@ -150,8 +150,6 @@ namespace Ident.PersistenceAccess.Repositories
                                 + " w.WorklistTestProfiles as wtp left join wtp.TestProfile as tp where w.ID = :id" +
                                 " group by w.ID, w.Name, tp.GeneticTest.Name");
             query.SetParameter<int>("id", id);
-            // The transformer maps the selected columns onto WorklistAssaySummaryTO.
-            query.SetResultTransformer(Transformers.AliasToBean(typeof(WorklistAssaySummaryTO)));
             return query.List<WorklistAssaySummaryTO>();
         }
 
@@ -220,6 +218,7 @@ namespace Ident.PersistenceAccess.Repositories
             query.SetParameter("applicationMode", applicationMode.Name);
             // This limits the result to locks whose type is the worklist lock type.
             query.SetParameter<string>("workListType", "Worklist");
+            query.SetResultTransformer(Transformer.ObjectLockTransformer.Transformer);
 
             IList<ObjectLock> objLock = query.List<ObjectLock>();
 
