@@ -43,6 +43,7 @@ namespace Ident.PersistenceAccess.Example
 			container.RegisterType<IArchivingUnitOfWorkFactory, ArchivingUnitOfWorkFactory>();
 			container.RegisterType<IExperimentRepositoryProxy, ExperimentRepositoryProxy>();
 			container.RegisterType<IDatabaseUsageService, DatabaseUsageService>();
+			container.RegisterType<IWorklistRepository, WorklistRepository>();
 			return container;
 		}
 
