@@ -56,6 +56,7 @@ namespace Ident.PersistenceAccess.Example
 			container.RegisterType<IExperimentRepositoryProxy, ExperimentRepositoryProxy>();
 			container.RegisterType<IExperimentHeaderRepository, ExperimentHeaderRepository>();
 			container.RegisterType<IDatabaseUsageService, DatabaseUsageService>();
+			container.RegisterType<IWorklistRepository, WorklistRepository>();
 			return container;
 		}
 
