@@ -12,7 +12,6 @@ namespace Ident.PersistenceAccess.Services
 
     using Ident.Infrastructure.Interfaces;
     using Ident.Infrastructure.Services;
-    using Ident.ObjectModel.DataTypes;
     using Ident.ObjectModel.Plugin;
     using Ident.PersistenceAccess.Configuration;
     using Ident.PersistenceAccess.Resources;
