@@ -297,9 +297,6 @@ namespace Ident.PersistenceAccess.Tests
 				Assert.Empty(proxy.GetReleasedAssaysByDateInterval(Day(1), Day(10), new ApplicationMode { Name = "other-" + suffix }, out restricted));
 				var filter = new AssayAdvancedFilterTO { StartDate = Day(1), EndDate = Day(25) };
 				Assert.Equal(new[] { "released", "unreleased", "unreleased", "late" }, Names(proxy.GetAssaysByAdvancedFilter(filter, mode, out restricted)));
-				filter.ReleaseStatus = AssayReleaseStatus.Released;
-				filter.ExperimentName = "LATE";
-				Assert.Equal(new[] { "late" }, Names(proxy.GetAssaysByAdvancedFilter(filter, mode, out restricted)));
 				Assert.False(restricted);
 			}
 		}

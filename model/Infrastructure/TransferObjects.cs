@@ -19,10 +19,6 @@ namespace Ident.Infrastructure.TransferObjects
 		public virtual DateTime StartDate { get; set; }
 
 		public virtual DateTime EndDate { get; set; }
-
-		public virtual string ExperimentName { get; set; }
-
-		public virtual AssayReleaseStatus? ReleaseStatus { get; set; }
 	}
 
 	public class AuditTrailContextItem

@@ -106,19 +106,8 @@ namespace Ident.PersistenceAccess.Repositories
 
 		public IList<AssayTO> GetAssaysByAdvancedFilter(AssayAdvancedFilterTO advancedFilter, ApplicationMode applicationMode, out bool wasRestricted)
 		{
-			// The dates are always applied; the experiment name (a part of it, any case) and the
-			// release status only when they are given.
+			// The filter's interval, whatever the assays' release status.
 			ICriteria criteria = CreateAssayCriteria(advancedFilter.StartDate, advancedFilter.EndDate, applicationMode);
-			if (!string.IsNullOrEmpty(advancedFilter.ExperimentName))
-			{
-				criteria.Add(Restrictions.InsensitiveLike("e.Name", advancedFilter.ExperimentName, MatchMode.Anywhere));
-			}
-
-			if (advancedFilter.ReleaseStatus.HasValue)
-			{
-				criteria.Add(Restrictions.Eq("a.ReleaseStatus", advancedFilter.ReleaseStatus.Value));
-			}
-
 			return ListAssays(criteria, out wasRestricted);
 		}
 
