@@ -3,6 +3,7 @@ using Ident.Infrastructure.Services;
 using Ident.PersistenceAccess.Repositories;
 using NHibernate;
 using Ralsatra.ApplicationFramework.Foundation.Logging;
+using Ralsatra.ApplicationFramework.Foundation.Security;
 
 
 // ReSharper disable once CheckNamespace

@@ -2,6 +2,7 @@ using NHibernate;
 using Ident.Infrastructure.Interfaces;
 using Ident.Infrastructure.Services;
 using Ralsatra.ApplicationFramework.Foundation.Logging;
+using Ralsatra.ApplicationFramework.Foundation.Security;
 
 namespace Ident.PersistenceAccess.Factories
 {

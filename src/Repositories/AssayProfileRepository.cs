@@ -6,6 +6,7 @@ using NHibernate.SqlCommand;
 using NHibernate.Transform;
 using NHibernate;
 using Ralsatra.ApplicationFramework.Foundation.Data;
+using Ralsatra.ApplicationFramework.Foundation.Security;
 using Ralsatra.ApplicationFramework.NH.Persistence;
 using Ident.Infrastructure.Interfaces;
 using Ident.ObjectModel.DataTypes;

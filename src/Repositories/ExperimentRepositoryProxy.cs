@@ -10,6 +10,7 @@ using NHibernate;
 using Ralsatra.ApplicationFramework.Foundation.Data;
 using Ralsatra.ApplicationFramework.Foundation.Exceptions;
 using Ralsatra.ApplicationFramework.Foundation.Logging;
+using Ralsatra.ApplicationFramework.Foundation.Security;
 using Ralsatra.ApplicationFramework.Internationalization;
 
 using Ident.Infrastructure.Interfaces;

@@ -1,11 +1,14 @@
 using NHibernate;
 using NHibernate.Criterion;
+using NHibernate.Transform;
+using Ralsatra.ApplicationFramework.Foundation.Security;
 using Ralsatra.ApplicationFramework.NH.Persistence;
 
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
+using Ralsatra.GalteLin;
 using Ident.Infrastructure.Interfaces;
 using Ident.ObjectModel.Worklists;
 using Ident.Infrastructure.TransferObjects;

@@ -12,6 +12,7 @@ namespace Ident.PersistenceAccess.Services
 
     using Ident.Infrastructure.Interfaces;
     using Ident.Infrastructure.Services;
+    using Ident.ObjectModel.DataTypes;
     using Ident.ObjectModel.Plugin;
     using Ident.PersistenceAccess.Configuration;
     using Ident.PersistenceAccess.Resources;

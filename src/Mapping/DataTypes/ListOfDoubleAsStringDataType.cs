@@ -5,7 +5,9 @@ using System.Globalization;
 using System.Linq;
 using NHibernate.SqlTypes;
 using NHibernate.UserTypes;
+using Ralsatra.ApplicationFramework.Foundation.Exceptions;
 using Ralsatra.ApplicationFramework.Foundation.Utility.Collections;
+using Ralsatra.ApplicationFramework.Internationalization;
 using static Ident.PersistenceAccess.Resources.ErrorMessages;
 
 namespace Ident.PersistenceAccess.Mapping.DataTypes
