@@ -29,7 +29,7 @@ namespace Ident.PersistenceAccess.Tests
 		}
 
 		[Fact]
-		public void ArchiveCopiesTheExperimentIntoTheCurrentArchiveAndMarksItArchived()
+		public void ArchiveCopiesTheExperimentIntoTheCurrentArchiveOnceAndMarksItArchived()
 		{
 			CloneWithAuthentication("ident_archive_current");
 			Assert.Equal(4L, Scalar("ident_archive_current", "SELECT COUNT(*) FROM information_schema.routines WHERE routine_schema = DATABASE() AND routine_name IN ('usp_Experiment_CopyToArchive', 'ufn_AuditoriumFree', 'ufn_CheckArchivingState', 'usp_Experiment_SetBackForAuditorium')"));
@@ -42,6 +42,10 @@ namespace Ident.PersistenceAccess.Tests
 			Assert.Equal("Archived", Scalar("ident_production", "SELECT ArchivalStatus FROM Experiment WHERE Name = @name", experiment.Name));
 			Assert.Equal(0, Convert.ToInt32(Scalar("ident_archive_current", "SELECT ufn_CheckArchivingState()")));
 			Assert.True(Convert.ToInt64(Scalar("ident_archive_current", "SELECT ufn_AuditoriumFree()")) < 10485760);
+
+			// An archived experiment cannot be archived again: the copy is skipped.
+			Archive(experiment, "ident_archive_current");
+			Assert.Equal(1L, Scalar("ident_archive_current", "SELECT COUNT(*) FROM Experiment WHERE Name = @name", experiment.Name));
 		}
 
 		[Fact]

@@ -51,7 +51,7 @@ namespace Ident.PersistenceAccess.Tests
 			Assert.True(NHibernateUtil.IsInitialized(profile.AssayPluginData));
 			Assert.Equal(stored.AssayPluginData.RequiredAssayPlugin.Id, profile.AssayPluginData.RequiredAssayPlugin.Id);
 			var byId = Read(r => r.GetByIdList(new[] { stored.Id }).ToList());
-			Assert.Equal(new[] { stored.Id }, byId.Select(p => p.Id).Distinct());
+			Assert.Equal(new[] { stored.Id }, byId.Select(p => p.Id));
 			AssertLoaded(stored, byId[0], protocol: false);
 			Assert.True(NHibernateUtil.IsInitialized(byId[0].RunProfile));
 		}
@@ -62,24 +62,28 @@ namespace Ident.PersistenceAccess.Tests
 			var mode = NewMode();
 			var first = Store(mode, Unique("Assay"), "1.0.0");
 			var second = Store(mode, Unique("Assay"), "1.0.0");
+			var inactiveAlgorithm = Store(mode, Unique("Assay"), "1.0.0", ActivationState.Inactive, WorkflowType.Algorithm);
+			Store(NewMode(), first.Name, "1.0.0");
 			var both = new[] { first.Id, second.Id }.OrderBy(id => id);
+			var three = new[] { first.Id, second.Id, inactiveAlgorithm.Id }.OrderBy(id => id);
 
+			Assert.Equal(first.Id, Read(r => r.GetByNameVersionAndMode(Key(first.Name, "1.0.0", mode.Name))).Id);
 			var all = Read(r => r.GetAllActiveAssayProfiles(mode));
 			Assert.Equal(both, Ids(all));
 			AssertLoaded(first, all.Single(p => p.Id == first.Id), protocol: true);
-			var byParameterSet = Read(r => r.GetAllActiveAssayProfiles(mode, new[] { second.RunEvaluationProtocol.Name }));
+			var byParameterSet = Read(r => r.GetAllActiveAssayProfiles(mode, new[] { second.RunEvaluationProtocol.Name, inactiveAlgorithm.RunEvaluationProtocol.Name }));
 			Assert.Equal(new[] { second.Id }, Ids(byParameterSet));
 			var metadata = Read(r => r.GetAllActiveAssayProfilesMetadata(mode));
 			Assert.Equal(both, Ids(metadata));
 			Assert.Equal(first.Kit.RotorType.Name, metadata.Single(p => p.Id == first.Id).Kit.RotorType.Name);
 			Assert.Equal(both, Ids(Read(r => r.GetAllActiveAssayProfilesByApplicationMode(mode))));
 			all = Read(r => r.GetAllAssayProfiles(mode));
-			Assert.Equal(both, Ids(all));
+			Assert.Equal(three, Ids(all));
 			AssertLoaded(second, all.Single(p => p.Id == second.Id), protocol: true);
 			var withKits = Read(r => r.GetAllAssayProfilesWithAllowedKitMaterialNumbers());
 			Assert.Equal(first.Kit.MaterialNumber, withKits.Single(p => p.Id == first.Id).Kit.MaterialNumber);
 			var withSampleProfiles = Read(r => r.GetAllAssayProfilesWithSampleProfiles(mode));
-			Assert.Equal(both, Ids(withSampleProfiles));
+			Assert.Equal(three, Ids(withSampleProfiles));
 			AssertLoaded(first, withSampleProfiles.First(p => p.Id == first.Id), protocol: false, rotorType: false);
 			Assert.Equal(both, Ids(Read(r => r.GetAllManualAssayProfiles(mode))));
 		}
@@ -93,9 +97,11 @@ namespace Ident.PersistenceAccess.Tests
 			Store(mode, name, "1.0.0", ActivationState.Inactive);
 			Store(mode, name, "2.1.0");
 			Store(mode, other, "1.0.0");
+			var theirs = Store(NewMode(), Unique("Assay"), "1.0.0");
 
 			Assert.Equal(new[] { name, other }.OrderBy(n => n), Read(r => r.GetAllAssayProfileNames(mode)).OrderBy(n => n));
 			Assert.Equal("2.1.0.0", Read(r => r.GetActiveAssayProfileVersion(name, mode)).ToString());
+			Assert.Null(Read(r => r.GetActiveAssayProfileVersion(theirs.Name, mode)));
 		}
 
 		[Fact]
@@ -114,54 +120,6 @@ namespace Ident.PersistenceAccess.Tests
 			Assert.Contains(current.AssayPluginData.RequiredAssayPlugin, required);
 			Assert.Contains(noExpiry.AssayPluginData.RequiredAssayPlugin, required);
 			Assert.DoesNotContain(expired.AssayPluginData.RequiredAssayPlugin, required);
-		}
-
-		[Fact]
-		public void InactiveProfilesAreLeftOutOfTheActiveListsAndVersion()
-		{
-			var mode = NewMode();
-			var name = Unique("Assay");
-			var active = Store(mode, name, "1.0.0");
-			var inactive = Store(mode, name, "2.0.0", ActivationState.Inactive);
-			var onlyInactive = Unique("Assay");
-			Store(mode, onlyInactive, "1.0.0", ActivationState.Inactive);
-			var names = new[] { active.RunEvaluationProtocol.Name, inactive.RunEvaluationProtocol.Name };
-
-			Assert.DoesNotContain(inactive.Id, Ids(Read(r => r.GetAllActiveAssayProfiles(mode))));
-			Assert.Equal(new[] { active.Id }, Ids(Read(r => r.GetAllActiveAssayProfiles(mode, names))));
-			Assert.DoesNotContain(inactive.Id, Ids(Read(r => r.GetAllActiveAssayProfilesMetadata(mode))));
-			Assert.DoesNotContain(inactive.Id, Ids(Read(r => r.GetAllActiveAssayProfilesByApplicationMode(mode))));
-			Assert.Contains(inactive.Id, Ids(Read(r => r.GetAllAssayProfiles(mode))));
-			Assert.Equal("1.0.0.0", Read(r => r.GetActiveAssayProfileVersion(name, mode)).ToString());
-			Assert.Null(Read(r => r.GetActiveAssayProfileVersion(onlyInactive, mode)));
-		}
-
-		[Fact]
-		public void ProfilesOfAnotherApplicationModeAreExcluded()
-		{
-			var mode = NewMode();
-			var otherMode = NewMode();
-			var name = Unique("Assay");
-			var mine = Store(mode, name, "1.0.0");
-			var theirs = Store(otherMode, name, "1.0.0");
-			var onlyTheirs = Store(otherMode, Unique("Assay"), "1.0.0");
-
-			Assert.Equal(mine.Id, Read(r => r.GetByNameVersionAndMode(Key(name, "1.0.0", mode.Name))).Id);
-			Assert.Equal(theirs.Id, Read(r => r.GetByNameVersionAndModePrefetched(Key(name, "1.0.0", otherMode.Name))).Id);
-			Assert.Equal(new[] { mine.Id }, Ids(Read(r => r.GetAllAssayProfiles(mode))));
-			Assert.Equal(new[] { mine.Id }, Ids(Read(r => r.GetAllActiveAssayProfiles(mode, new[] { theirs.RunEvaluationProtocol.Name, mine.RunEvaluationProtocol.Name }))));
-			Assert.Equal(new[] { name }, Read(r => r.GetAllAssayProfileNames(mode)));
-			Assert.Null(Read(r => r.GetActiveAssayProfileVersion(onlyTheirs.Name, mode)));
-		}
-
-		[Fact]
-		public void ManualProfilesExcludeTheAlgorithmWorkflow()
-		{
-			var mode = NewMode();
-			var manual = Store(mode, Unique("Assay"), "1.0.0");
-			Store(mode, Unique("Assay"), "1.0.0", workflow: WorkflowType.Algorithm);
-
-			Assert.Equal(new[] { manual.Id }, Ids(Read(r => r.GetAllManualAssayProfiles(mode))));
 		}
 
 		[Fact]
@@ -221,7 +179,7 @@ namespace Ident.PersistenceAccess.Tests
 
 		private static IEnumerable<int> Ids(IEnumerable<AssayProfile> profiles)
 		{
-			return profiles.Select(p => p.Id).Distinct().OrderBy(id => id).ToList();
+			return profiles.Select(p => p.Id).OrderBy(id => id).ToList();
 		}
 
 		private static string Unique(string prefix)

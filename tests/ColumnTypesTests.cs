@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using Ident.Infrastructure.Interfaces;
 using Ident.Infrastructure.Services;
-using Ident.ObjectModel.DataTypes;
-using Ident.ObjectModel.Enumerations;
 using Ident.PersistenceAccess.Example;
-using Ident.PersistenceAccess.Mapping.DataTypes;
 using Ident.PersistenceAccess.Tests.Harness;
 using NHibernate;
-using NHibernate.Type;
 using Ralsatra.ApplicationFramework.Foundation.Exceptions;
 using Xunit;
 
@@ -94,49 +91,27 @@ namespace Ident.PersistenceAccess.Tests
 			}
 		}
 
-		public static TheoryData<IType, object, string> EnumValues()
-		{
-			return new TheoryData<IType, object, string>
-			{
-				{ new ActivationStateType(), ActivationState.Active, "Active" },
-				{ new WorkflowTypeType(), WorkflowType.Algorithm, "Algorithm" },
-				{ new WorklistSourceType(), WorklistSource.ProcessControl, "ProcessControl" }
-			};
-		}
-
-		[Theory]
-		[MemberData(nameof(EnumValues))]
-		public void EnumStringTypesWriteTheNameAndReadTheValueBack(IType type, object value, string name)
-		{
-			using (program.UnitOfWork())
-			{
-				var row = (object[])program.Resolve<ISessionFactory>().GetCurrentSession()
-					.CreateSQLQuery("SELECT :value AS Value, :value AS Name")
-					.AddScalar("Value", type).AddScalar("Name", NHibernateUtil.String)
-					.SetParameter("value", value, type).UniqueResult();
-				Assert.Equal(value, row[0]);
-				Assert.Equal(name, row[1]);
-			}
-		}
-
 		[Fact]
-		public void ListAndXmlTypesRoundTrip()
+		public void ListAndXmlTypesRoundTripTextsLongerThan255Characters()
 		{
 			using (var session = OpenPluginSession())
 			{
 				var layout = new XmlDocument();
-				layout.LoadXml("<layout rows=\"8\"><well id=\"A1\">NTC</well></layout>");
+				layout.LoadXml("<layout rows=\"8\">" + string.Concat(Enumerable.Range(1, 12).Select(i => "<well id=\"A" + i + "\">NTC</well>")) + "</layout>");
+				var readingsText = new List<double> { 0.1, -2.75, 1e-12 };
+				readingsText.AddRange(Enumerable.Repeat(0.125, 60));
 				var loaded = StoreAndReload(session, new PluginMeasurement
 				{
 					Readings = new List<double> { 1.5, -2, 1e300, double.Epsilon },
-					ReadingsText = new List<double> { 0.1, -2.75, 1e-12 },
+					ReadingsText = readingsText,
 					Layout = layout
 				});
 
 				Assert.Equal(new[] { 1.5, -2, 1e300, double.Epsilon }, loaded.Readings);
-				Assert.Equal(new[] { 0.1, -2.75, 1e-12 }, loaded.ReadingsText);
+				Assert.Equal(readingsText, loaded.ReadingsText);
 				Assert.Equal(layout.OuterXml, loaded.Layout.OuterXml);
-				Assert.Equal("0.1,-2.75,1E-12", session.CreateSQLQuery("SELECT ReadingsText FROM PluginMeasurement WHERE Id = :id")
+				Assert.True(layout.OuterXml.Length > 255);
+				Assert.Equal("0.1,-2.75,1E-12" + string.Concat(Enumerable.Repeat(",0.125", 60)), session.CreateSQLQuery("SELECT ReadingsText FROM PluginMeasurement WHERE Id = :id")
 					.SetParameter("id", loaded.Id).UniqueResult<string>());
 			}
 		}

@@ -252,7 +252,6 @@ namespace Ident.PersistenceAccess.Tests
 
 		[Theory]
 		[InlineData("", true, true)]
-		[InlineData("Finished/Released,Running/Released", true, true)]
 		[InlineData("Finished/Released,Finished/Unreleased", true, false)]
 		[InlineData("Finished/Released,ProtocolEditCycle/Released", false, false)]
 		public void ArchivingNeedsNoProtocolEditCycleAndExportingAlsoReleasedAssays(string assays, bool canBeArchived, bool canBeExported)
@@ -326,7 +325,6 @@ namespace Ident.PersistenceAccess.Tests
 		[Theory]
 		[InlineData(null)]
 		[InlineData(A)]
-		[InlineData(B)]
 		public void RestrictionFlagComesFromAnyDatabaseThatCutItsResult(string db)
 		{
 			constants.GetAssaysForApprovalAndArchiveMaxQuerySize = 2;

@@ -139,11 +139,12 @@ namespace Ident.PersistenceAccess.Repositories
 
 		public bool CanBeArchived(int id)
 		{
-			// An experiment with no assay, or with none in a protocol edit cycle, can be archived;
-			// an unknown id cannot.
-			IQuery query = Session.CreateQuery(@"select count(*) from Experiment e where e.Id = :id
+			// An experiment not yet archived, with no assay or none in a protocol edit cycle, can be
+			// archived; an archived experiment or an unknown id cannot.
+			IQuery query = Session.CreateQuery(@"select count(*) from Experiment e where e.Id = :id and e.ArchivalStatus <> :archived
 									and not exists (from Assay a where a.Experiment = e and a.Status = :editCycle)");
 			query.SetParameter<int>("id", id);
+			query.SetParameter("archived", ArchivalStatus.Archived);
 			query.SetParameter("editCycle", AssayStatus.ProtocolEditCycle);
 			return query.UniqueResult<long>() > 0;
 		}

@@ -178,6 +178,7 @@ namespace Ident.PersistenceAccess.Repositories
             // location with any channels seeds it, and each later non-empty one narrows it by
             // intersection. For example, {1,2,3}, then {}, then {2,3,4} gives {2,3}.
             List<int> ret = new List<int>();
+            bool seeded = false;
             foreach (int single_value in workListOpticalConfiguration)
             {
                 IQuery query2 = Session.CreateQuery(@"select distinct(poc.Channel) as channel from PhysicalActuator as pa
@@ -188,9 +189,10 @@ namespace Ident.PersistenceAccess.Repositories
                 query2.SetParameter<int>("id", single_value);
                 IList<int> perOpticalLocation = query2.List<int>();
 
-                if (ret.Count == 0)
+                if (!seeded)
                 {
                     ret.AddRange(perOpticalLocation);
+                    seeded = ret.Count > 0;
                 }
                 else
                 {

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using NHibernate;
 using NHibernate.Context;
+using NHibernate.Transform;
 using Ralsatra.ApplicationFramework.Foundation.Data;
 using Ralsatra.ApplicationFramework.Foundation.Logging;
 
@@ -192,7 +193,7 @@ namespace Ralsatra.ApplicationFramework.NH.Persistence
 	}
 
 	/// <summary>
-	/// Builds a criteria on <typeparamref name="T"/> that fetch-joins every added path.
+	/// Builds a criteria on <typeparamref name="T"/> that fetch-joins every added path and gives each root once.
 	/// </summary>
 	public class JoinCriteriaHelper<T> where T : class
 	{
@@ -219,7 +220,7 @@ namespace Ralsatra.ApplicationFramework.NH.Persistence
 				criteria.SetFetchMode(path, FetchMode.Join);
 			}
 
-			return criteria;
+			return criteria.SetResultTransformer(Transformers.DistinctRootEntity);
 		}
 	}
 }
