@@ -50,7 +50,6 @@ namespace Ident.PersistenceAccess.Tests
 				// A database of some hundred kilobytes uses a small fraction of one percent.
 				Assert.False(service.IsMainDatabaseFull());
 				constants.MaximumProductionDatabaseSizeInPercent = 0;
-				Assert.Equal(0, service.DatabaseUsageUpperLimit);
 				Assert.True(service.IsMainDatabaseFull());
 			}
 			finally

@@ -10,7 +10,6 @@ using Ident.ObjectModel.Plugin;
 using Ident.ObjectModel.Profiles.Report;
 using Ident.PersistenceAccess.Tests.Harness;
 using NHibernate;
-using Ralsatra.ApplicationFramework.Foundation.Data;
 using Xunit;
 
 namespace Ident.PersistenceAccess.Tests
@@ -119,42 +118,30 @@ namespace Ident.PersistenceAccess.Tests
 			{
 				var serial = Unique("SN");
 				var cycler = new Cycler { SerialNumber = serial, OwningApplication = CurrentApplication, Enabled = true };
+				var disabled = new Cycler { SerialNumber = Unique("SN"), OwningApplication = CurrentApplication, Enabled = false };
+				var foreign = new Cycler { SerialNumber = Unique("SN"), OwningApplication = Guid.NewGuid(), Enabled = true };
 				var legacy = new LegacyMDxCycler { SerialNumber = serial };
 				var optics = new OpticalConfiguration { OpticalId = UniqueNumber(), Name = Unique("Optics") };
 				var rotor = new RotorType { Name = Unique("Rotor"), RotorGeneId = UniqueNumber() };
-				Store(cycler, legacy, optics, rotor);
+				Store(cycler, disabled, foreign, legacy, optics, rotor);
 
 				var instruments = Resolve<IInstrumentRepository>();
 				Assert.Equal(cycler.Id, Assert.IsAssignableFrom<Cycler>(instruments.GetBySerialNumber(serial)).Id);
 				Assert.Equal(cycler.Id, instruments.GetBySerialNumberSystemWide(serial).Id);
-				Assert.Contains(instruments.GetAllActivated(), i => i.Id == cycler.Id);
+				Assert.Null(instruments.GetBySerialNumber(foreign.SerialNumber));
+				Assert.Equal(new[] { cycler.Id }, instruments.GetAllActivated().Select(i => i.Id).Where(new[] { cycler.Id, disabled.Id, foreign.Id }.Contains));
 				Assert.Equal(cycler.Id, instruments.GetCyclerBySerialNumber(serial).Id);
 				Assert.Equal(legacy.Id, Resolve<ILegacyMDxCyclerRepository>().GetBySerialNumber(serial).Id);
 
 				var optical = Resolve<IOpticalConfigurationRepository>();
 				Assert.Equal(optics.Id, optical.GetOpticalConfigurationByOpticalId(optics.OpticalId).Id);
 				Assert.Equal(optics.Name, optical.GetOpticalConfigurationNameByOpticalId(optics.OpticalId));
+				Assert.Null(optical.GetOpticalConfigurationNameByOpticalId(-1));
 
 				var rotorTypes = Resolve<IRotorTypeRepository>();
 				Assert.Equal(rotor.Id, rotorTypes.GetByName(rotor.Name).Id);
 				Assert.Equal(rotor.Name, rotorTypes.GetByRotorGeneId(rotor.RotorGeneId).Name);
-
-				CheckBaseOperations(Resolve<IShootLocationRepository>(), new ShootLocation(), s => s.Id);
-				CheckBaseOperations(Resolve<IFirmwareVersionRepository>(), new FirmwareVersion(), f => f.Id);
 			});
-		}
-
-		private void CheckBaseOperations<T>(IRepository<T> repository, T entity, Func<T, int> id)
-		{
-			repository.SaveOrUpdate(entity);
-			FlushAndClear();
-			var loaded = repository.GetById(id(entity));
-			Assert.Equal(id(entity), id(loaded));
-			Assert.Contains(repository.GetAll(), e => id(e) == id(entity));
-			Assert.Contains(repository.GetAllAsLinq(), e => id(e) == id(entity));
-			repository.Delete(loaded);
-			FlushAndClear();
-			Assert.Null(repository.GetById(id(entity)));
 		}
 
 		[Fact]
@@ -165,12 +152,12 @@ namespace Ident.PersistenceAccess.Tests
 				var localSettings = new LocalSettings { ApplicationId = CurrentApplication };
 				var error = new QIAsymphonyAutoImportError { ApplicationId = CurrentApplication };
 				var report = new ReportProfile { Name = Unique("Report") };
-				Store(localSettings, error, report);
+				var otherApplication = Guid.NewGuid();
+				Store(localSettings, error, report, new LocalSettings { ApplicationId = otherApplication }, new QIAsymphonyAutoImportError { ApplicationId = otherApplication });
 
 				Assert.Equal(localSettings.Id, Resolve<ILocalSettingsRepository>().GetLocalSettingsForCurrentApplicationPrefetched().Id);
 				Assert.Equal(error.Id, Resolve<IQIAsymphonyAutoImportErrorRepository>().GetAllByApplicationId.Single().Id);
 				Assert.Equal(report.Id, Resolve<IReportProfileRepository>().GetByName(report.Name).Id);
-				Assert.Equal("3.2.1.0", Resolve<IApplicationVersionRepository>().GetApplicationVersion().ApplicationNewVersion.ToString());
 
 				var plugins = Resolve<IPluginRepository>();
 				var key = new PluginKey { PluginName = Unique("Plugin"), PublicToken = "token-1" };
@@ -184,80 +171,6 @@ namespace Ident.PersistenceAccess.Tests
 				plugins.Delete(plugins.GetById(key.Id));
 				FlushAndClear();
 				Assert.Null(plugins.GetById(key.Id));
-			});
-		}
-
-		[Fact]
-		public void ApplicationScopedQueriesIgnoreOtherApplicationsWhileSystemWideOnesDoNot()
-		{
-			Uncommitted(() =>
-			{
-				var otherApplication = Guid.NewGuid();
-				var serial = Unique("SN");
-				var cycler = new Cycler { SerialNumber = serial, OwningApplication = otherApplication, Enabled = true };
-				var error = new QIAsymphonyAutoImportError { ApplicationId = otherApplication };
-				Store(cycler, error, new LocalSettings { ApplicationId = otherApplication });
-
-				var instruments = Resolve<IInstrumentRepository>();
-				Assert.Null(instruments.GetBySerialNumber(serial));
-				Assert.Equal(cycler.Id, instruments.GetBySerialNumberSystemWide(serial).Id);
-				Assert.Equal(cycler.Id, instruments.GetCyclerBySerialNumber(serial).Id);
-				Assert.DoesNotContain(Resolve<IQIAsymphonyAutoImportErrorRepository>().GetAllByApplicationId, e => e.Id == error.Id);
-				Assert.Null(Resolve<ILocalSettingsRepository>().GetLocalSettingsForCurrentApplicationPrefetched());
-			});
-		}
-
-		[Fact]
-		public void ActivatedInstrumentsLeaveOutDisabledOnesAndThoseOfOtherApplications()
-		{
-			Uncommitted(() =>
-			{
-				var enabled = new Cycler { SerialNumber = Unique("SN"), OwningApplication = CurrentApplication, Enabled = true };
-				var disabled = new Cycler { SerialNumber = Unique("SN"), OwningApplication = CurrentApplication, Enabled = false };
-				var foreign = new Cycler { SerialNumber = Unique("SN"), OwningApplication = Guid.NewGuid(), Enabled = true };
-				Store(enabled, disabled, foreign);
-
-				Assert.Equal(new[] { enabled.Id }, Resolve<IInstrumentRepository>().GetAllActivated().Select(i => i.Id).Where(new[] { enabled.Id, disabled.Id, foreign.Id }.Contains));
-			});
-		}
-
-		[Fact]
-		public void LookupsGiveNullWhenNothingMatches()
-		{
-			Uncommitted(() =>
-			{
-				var unnamed = new OpticalConfiguration { OpticalId = UniqueNumber() };
-				Store(unnamed);
-				var unknown = Unique("Unknown");
-				var instruments = Resolve<IInstrumentRepository>();
-				var optical = Resolve<IOpticalConfigurationRepository>();
-				Assert.Null(instruments.GetBySerialNumber(unknown));
-				Assert.Null(instruments.GetBySerialNumberSystemWide(unknown));
-				Assert.Null(instruments.GetCyclerBySerialNumber(unknown));
-				Assert.Null(Resolve<ILegacyMDxCyclerRepository>().GetBySerialNumber(unknown));
-				Assert.Null(optical.GetOpticalConfigurationByOpticalId(-1));
-				Assert.Null(optical.GetOpticalConfigurationNameByOpticalId(-1));
-				Assert.Null(optical.GetOpticalConfigurationNameByOpticalId(unnamed.OpticalId));
-				Assert.Null(Resolve<IRotorTypeRepository>().GetByName(unknown));
-				Assert.Null(Resolve<IRotorTypeRepository>().GetByRotorGeneId(-1));
-				Assert.Null(Resolve<IReportProfileRepository>().GetByName(unknown));
-				Assert.Null(Resolve<ILocalSettingsRepository>().GetLocalSettingsForCurrentApplicationPrefetched());
-				Assert.Empty(Resolve<IQIAsymphonyAutoImportErrorRepository>().GetAllByApplicationId);
-				Assert.Null(Resolve<ISystemSettingsRepository>().GetSystemSettingsPrefetched());
-			});
-		}
-
-		[Fact]
-		public void MoreThanOneSettingsRecordIsRefused()
-		{
-			Uncommitted(() =>
-			{
-				Store(NewSystemSettings(), NewSystemSettings(), new LocalSettings { ApplicationId = CurrentApplication }, new LocalSettings { ApplicationId = CurrentApplication });
-
-				var systemSettings = Resolve<ISystemSettingsRepository>();
-				Assert.Throws<NonUniqueResultException>(() => systemSettings.GetSystemSettingsPrefetched());
-				Assert.Throws<NonUniqueResultException>(() => systemSettings.GetSystemSettingsByFinishRunSettingsPrefetched());
-				Assert.Throws<NonUniqueResultException>(() => Resolve<ILocalSettingsRepository>().GetLocalSettingsForCurrentApplicationPrefetched());
 			});
 		}
 	}

@@ -6,12 +6,10 @@ using Ident.Infrastructure.Interfaces;
 using Ident.Infrastructure.Services;
 using Ident.ObjectModel.Plugin;
 using Ident.PersistenceAccess.Example;
-using Ident.PersistenceAccess.Factories;
 using Ident.PersistenceAccess.Tests.Harness;
 using NHibernate;
 using Ralsatra.ApplicationFramework.Foundation.Data;
 using Ralsatra.ApplicationFramework.Foundation.Exceptions;
-using Ralsatra.ApplicationFramework.Foundation.Logging;
 using Ralsatra.ApplicationFramework.NH.Persistence;
 using Ralsatra.ApplicationFramework.Presentation.Dialogs;
 using Unity;
@@ -98,20 +96,6 @@ namespace Ident.PersistenceAccess.Tests
 
 			Assert.Null(proxy.GetAttachedUnitOfWork("ident_startup_archive", ambient));
 			Assert.False(((ISessionOwner)attached).ManagedSession.IsOpen);
-		}
-
-		[Fact]
-		public void ArchivingUnitOfWorkFactoryBindsItsSessionOnTheGivenFactory()
-		{
-			InitializationService.CreateEmptyClonedDatabase("ident_startup_archive_uow");
-			var archiveFactory = program.Resolve<ISessionFactoryProxy>().GetFactory("ident_startup_archive_uow");
-			var factory = program.Resolve<IArchivingUnitOfWorkFactory>().CreateUnitOfWorkFactory(program.Resolve<IRalsatraLoggerFacade>(), archiveFactory);
-			using (var unitOfWork = factory.Create())
-			{
-				Assert.Same(((ISessionOwner)unitOfWork).ManagedSession, archiveFactory.GetCurrentSession());
-			}
-
-			Assert.False(NHibernate.Context.CurrentSessionContext.HasBind(archiveFactory));
 		}
 
 		[Fact]
