@@ -956,65 +956,117 @@ namespace Ident.PersistenceAccess.Services
         }
 
         /// <summary>
-        /// Handles the SessionTerminated event of the SessionFactoryProxy control.
+        /// Closes the production factory asynchronously.
         /// </summary>
-        /// <param name="sender">The source of the event.</param>
-        /// <param name="e">The <see cref="SessionLifetimeEventArgs"/> instance containing the event data.</param>
+        /// <param name="cancellationToken">The cancellation token.</param>
         public Task CloseAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
             return this.productionFactory.CloseAsync(cancellationToken);
         }
 
+        /// <summary>
+        /// Evicts the class's entries from the second-level cache asynchronously.
+        /// </summary>
+        /// <param name="persistentClass">The persistent class.</param>
+        /// <param name="cancellationToken">The cancellation token.</param>
         public Task EvictAsync(System.Type persistentClass, CancellationToken cancellationToken = default(CancellationToken))
         {
             return this.productionFactory.EvictAsync(persistentClass, cancellationToken);
         }
 
+        /// <summary>
+        /// Evicts an entity from the second-level cache asynchronously.
+        /// </summary>
+        /// <param name="persistentClass">The persistent class.</param>
+        /// <param name="id">The identifier.</param>
+        /// <param name="cancellationToken">The cancellation token.</param>
         public Task EvictAsync(System.Type persistentClass, object id, CancellationToken cancellationToken = default(CancellationToken))
         {
             return this.productionFactory.EvictAsync(persistentClass, id, cancellationToken);
         }
 
+        /// <summary>
+        /// Evicts the entity's entries from the second-level cache asynchronously.
+        /// </summary>
+        /// <param name="entityName">Name of the entity.</param>
+        /// <param name="cancellationToken">The cancellation token.</param>
         public Task EvictEntityAsync(string entityName, CancellationToken cancellationToken = default(CancellationToken))
         {
             return this.productionFactory.EvictEntityAsync(entityName, cancellationToken);
         }
 
+        /// <summary>
+        /// Evicts an entity from the second-level cache asynchronously.
+        /// </summary>
+        /// <param name="entityName">Name of the entity.</param>
+        /// <param name="id">The identifier.</param>
+        /// <param name="cancellationToken">The cancellation token.</param>
         public Task EvictEntityAsync(string entityName, object id, CancellationToken cancellationToken = default(CancellationToken))
         {
             return this.productionFactory.EvictEntityAsync(entityName, id, cancellationToken);
         }
 
+        /// <summary>
+        /// Evicts the collection role's entries from the second-level cache asynchronously.
+        /// </summary>
+        /// <param name="roleName">Name of the role.</param>
+        /// <param name="cancellationToken">The cancellation token.</param>
         public Task EvictCollectionAsync(string roleName, CancellationToken cancellationToken = default(CancellationToken))
         {
             return this.productionFactory.EvictCollectionAsync(roleName, cancellationToken);
         }
 
+        /// <summary>
+        /// Evicts a collection from the second-level cache asynchronously.
+        /// </summary>
+        /// <param name="roleName">Name of the role.</param>
+        /// <param name="id">The identifier.</param>
+        /// <param name="cancellationToken">The cancellation token.</param>
         public Task EvictCollectionAsync(string roleName, object id, CancellationToken cancellationToken = default(CancellationToken))
         {
             return this.productionFactory.EvictCollectionAsync(roleName, id, cancellationToken);
         }
 
+        /// <summary>
+        /// Evicts the default query cache region asynchronously.
+        /// </summary>
+        /// <param name="cancellationToken">The cancellation token.</param>
         public Task EvictQueriesAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
             return this.productionFactory.EvictQueriesAsync(cancellationToken);
         }
 
+        /// <summary>
+        /// Evicts the query cache region asynchronously.
+        /// </summary>
+        /// <param name="cacheRegion">The cache region.</param>
+        /// <param name="cancellationToken">The cancellation token.</param>
         public Task EvictQueriesAsync(string cacheRegion, CancellationToken cancellationToken = default(CancellationToken))
         {
             return this.productionFactory.EvictQueriesAsync(cacheRegion, cancellationToken);
         }
 
+        /// <summary>
+        /// Gets a session builder on the production factory.
+        /// </summary>
         public ISessionBuilder WithOptions()
         {
             return this.productionFactory.WithOptions();
         }
 
+        /// <summary>
+        /// Gets a stateless session builder on the production factory.
+        /// </summary>
         public IStatelessSessionBuilder WithStatelessOptions()
         {
             return this.productionFactory.WithStatelessOptions();
         }
 
+        /// <summary>
+        /// Handles the SessionTerminated event of the SessionFactoryProxy control.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="SessionLifetimeEventArgs"/> instance containing the event data.</param>
         private void SessionFactoryProxySessionTerminated(object sender, SessionLifetimeEventArgs e)
         {
             // Runs when the observer reports a session ended. A session that never received a unit
