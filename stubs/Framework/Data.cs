@@ -32,8 +32,6 @@ namespace Ralsatra.ApplicationFramework.Foundation.Data
 	public interface IGenericTransaction : IDisposable
 	{
 		void Commit();
-
-		void Rollback();
 	}
 
 	public interface IUnitOfWork : IDisposable
@@ -61,17 +59,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Data
 
 		public static RalsatraVersion Parse(string version)
 		{
-			if (version == null)
-			{
-				throw new ArgumentNullException("version");
-			}
-
 			var parts = version.Split('.').Select(part => int.Parse(part, CultureInfo.InvariantCulture)).ToArray();
-			if (parts.Length < 3 || parts.Length > 4)
-			{
-				throw new FormatException("A version has three or four parts: " + version);
-			}
-
 			return new RalsatraVersion
 			{
 				MajorVersion = parts[0],

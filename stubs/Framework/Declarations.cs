@@ -16,10 +16,7 @@ namespace Microsoft.Practices.Unity.InterceptionExtension
 	{
 		public TagAttribute(string tag)
 		{
-			Tag = tag;
 		}
-
-		public string Tag { get; private set; }
 	}
 }
 
@@ -27,10 +24,7 @@ namespace System.Windows
 {
 	public enum MessageBoxResult
 	{
-		None = 0,
 		OK = 1,
-		Cancel = 2,
-		Yes = 6,
-		No = 7
+		Cancel = 2
 	}
 }

@@ -14,10 +14,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Exceptions
 		public RalsatraException(RalsatraMessageBase message, Exception innerException)
 			: base(message.Text, innerException)
 		{
-			RalsatraMessage = message;
 		}
-
-		public RalsatraMessageBase RalsatraMessage { get; private set; }
 	}
 
 	public class PersistenceException : RalsatraException

@@ -17,11 +17,6 @@ namespace Ralsatra.ApplicationFramework.Internationalization
 		{
 			get { return GetText(CultureInfo.CurrentUICulture); }
 		}
-
-		public override string ToString()
-		{
-			return Text;
-		}
 	}
 
 	public class RalsatraMessage : RalsatraMessageBase

@@ -84,12 +84,10 @@ namespace Ralsatra.ApplicationFramework.NH.Persistence
 	/// </summary>
 	public class UnitOfWorkFactory : IUnitOfWorkFactory, ISessionLifetimeObserver
 	{
-		private readonly IRalsatraLoggerFacade loggerFacade;
 		private readonly ISessionFactory sessionFactory;
 
 		public UnitOfWorkFactory(IRalsatraLoggerFacade loggerFacade, ISessionFactory sessionFactory)
 		{
-			this.loggerFacade = loggerFacade;
 			this.sessionFactory = sessionFactory;
 		}
 
@@ -175,18 +173,8 @@ namespace Ralsatra.ApplicationFramework.NH.Persistence
 				transaction.Commit();
 			}
 
-			public void Rollback()
-			{
-				transaction.Rollback();
-			}
-
 			public void Dispose()
 			{
-				if (transaction.IsActive)
-				{
-					transaction.Rollback();
-				}
-
 				transaction.Dispose();
 			}
 		}

@@ -40,13 +40,7 @@ namespace Ralsatra.ApplicationFramework.Foundation.Services
 	{
 		protected ServiceBase(IEventAggregator eventAggregator, IRalsatraLoggerFacade logger)
 		{
-			EventAggregator = eventAggregator;
-			Logger = logger;
 		}
-
-		protected IEventAggregator EventAggregator { get; private set; }
-
-		protected IRalsatraLoggerFacade Logger { get; private set; }
 	}
 }
 

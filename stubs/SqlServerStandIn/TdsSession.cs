@@ -4,18 +4,17 @@ using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
-using System.Numerics;
 using System.Text;
 using MySqlConnector;
 
 namespace SqlServerStandIn
 {
-    /// <summary>Serves one client: PRELOGIN, LOGIN7, SQL batch, RPC, transaction manager and attention messages (MS-TDS 7.4).</summary>
+    /// <summary>Serves one client: PRELOGIN, LOGIN7, SQL batch and RPC messages (MS-TDS 7.4).</summary>
     internal sealed class TdsSession
     {
-        private const byte Batch = 1, Rpc = 3, Reply = 4, Attention = 6, Login7 = 16, PreLogin = 18;
+        private const byte Batch = 1, Rpc = 3, Reply = 4, Login7 = 16, PreLogin = 18;
         private const byte DoneToken = 0xFD, DoneProcToken = 0xFE;
-        private const ushort DoneError = 0x02, DoneCount = 0x10, DoneAttention = 0x20;
+        private const ushort DoneError = 0x02, DoneCount = 0x10;
         private const int ErrorClass = 16;
         private static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 }; // SQL_Latin1_General_CP1_CI_AS
 
@@ -55,7 +54,6 @@ namespace SqlServerStandIn
                 case Login7: return HandleLogin(p);
                 case Batch: HandleBatch(p); return true;
                 case Rpc: HandleRpc(p); return true;
-                case Attention: Send(w => Done(w, DoneToken, DoneAttention, 0)); return true;
                 default:
                     Send(w => { Error(w, 50000, ErrorClass, "TDS message type " + type + " is not supported"); Done(w, DoneToken, DoneError, 0); });
                     return true;
@@ -98,11 +96,6 @@ namespace SqlServerStandIn
             }
             string password = Encoding.Unicode.GetString(pw);
 
-            if ((p[25] & 0x80) != 0) // fIntSecurity
-            {
-                Send(w => { Error(w, 18456, 14, "Integrated security is not supported"); Done(w, DoneToken, DoneError, 0); });
-                return false;
-            }
             try
             {
                 var builder = new MySqlConnectionStringBuilder
@@ -140,7 +133,7 @@ namespace SqlServerStandIn
         {
             int start = BitConverter.ToInt32(p, 0); // skip ALL_HEADERS
             string sql = Encoding.Unicode.GetString(p, start, p.Length - start);
-            Execute(DoneToken, SqlServerBuiltIns.Rewrite(sql), null);
+            Execute(DoneToken, sql, null);
         }
 
         private void HandleRpc(byte[] p)
@@ -193,65 +186,27 @@ namespace SqlServerStandIn
             });
         }
 
-        // ---- RPC parameter values (TYPE_INFO followed by the value) ----
+        // ---- RPC parameter values (TYPE_INFO followed by the value): the int and nvarchar that the library sends ----
 
         private static object ReadValue(byte[] p, ref int pos)
         {
             byte type = p[pos++];
             switch (type)
             {
-                case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x24: // INTN, BITN, FLTN, DATETIMN, GUID
+                case 0x26: // INTN: maximum length, length, value
                 {
-                    pos++; // maximum length
+                    pos++;
                     int length = p[pos++];
                     var data = new ReadOnlySpan<byte>(p, pos, length);
                     pos += length;
                     if (length == 0) return DBNull.Value;
-                    switch (type)
-                    {
-                        case 0x26: return length == 1 ? data[0] : length == 2 ? BitConverter.ToInt16(data) : length == 4 ? BitConverter.ToInt32(data) : (object)BitConverter.ToInt64(data);
-                        case 0x68: return data[0] != 0;
-                        case 0x6D: return length == 4 ? BitConverter.ToSingle(data) : (object)BitConverter.ToDouble(data);
-                        case 0x24: return new Guid(data);
-                        default:
-                            var epoch = new DateTime(1900, 1, 1);
-                            if (length == 4) return epoch.AddDays(BitConverter.ToUInt16(data)).AddMinutes(BitConverter.ToUInt16(data.Slice(2)));
-                            return epoch.AddDays(BitConverter.ToInt32(data)).AddTicks((long)Math.Round(BitConverter.ToUInt32(data.Slice(4)) * (TimeSpan.TicksPerSecond / 300.0)));
-                    }
+                    return length == 1 ? data[0] : length == 2 ? BitConverter.ToInt16(data) : length == 4 ? BitConverter.ToInt32(data) : (object)BitConverter.ToInt64(data);
                 }
-                case 0x6A: case 0x6C: // DECIMALN, NUMERICN: length, precision, scale; value is sign byte + magnitude
+                case 0xE7: // NVARCHAR: maximum length, collation, length, value
                 {
-                    byte scale = p[pos + 2];
-                    pos += 3;
-                    int length = p[pos++];
-                    if (length == 0) return DBNull.Value;
-                    decimal magnitude = (decimal)new BigInteger(new ReadOnlySpan<byte>(p, pos + 1, length - 1), isUnsigned: true);
-                    decimal value = magnitude * new decimal(1, 0, 0, false, scale);
-                    bool positive = p[pos] == 1;
-                    pos += length;
-                    return positive ? value : -value;
-                }
-                case 0x28: case 0x2A: // DATEN; DATETIME2N (scale)
-                {
-                    int scale = type == 0x2A ? p[pos++] : 0;
-                    int length = p[pos++];
-                    if (length == 0) return DBNull.Value;
-                    long time = 0;
-                    for (int i = length - 4; i >= 0 && type == 0x2A; i--) time = (time << 8) | p[pos + i];
-                    int days = p[pos + length - 3] | (p[pos + length - 2] << 8) | (p[pos + length - 1] << 16);
-                    pos += length;
-                    return new DateTime(1, 1, 1).AddDays(days).AddTicks(time * (long)Math.Pow(10, 7 - scale));
-                }
-                case 0xA7: case 0xAF: case 0xE7: case 0xEF: case 0xA5: case 0xAD: // (N)VARCHAR, (N)CHAR, VARBINARY, BINARY
-                {
-                    int max = BitConverter.ToUInt16(p, pos);
-                    pos += 2;
-                    bool text = type != 0xA5 && type != 0xAD;
-                    if (text) pos += 5; // collation
-                    byte[] data = max == 0xFFFF ? ReadPlp(p, ref pos) : ReadShortLength(p, ref pos);
-                    if (data == null) return DBNull.Value;
-                    if (!text) return data;
-                    return type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(data) : (object)Encoding.Latin1.GetString(data);
+                    pos += 2 + 5;
+                    byte[] data = ReadShortLength(p, ref pos);
+                    return data == null ? DBNull.Value : (object)Encoding.Unicode.GetString(data);
                 }
                 default:
                     throw new NotSupportedException(string.Format("RPC parameter type 0x{0:X2} is not supported", type));
@@ -266,21 +221,6 @@ namespace SqlServerStandIn
             byte[] data = p.AsSpan(pos, length).ToArray();
             pos += length;
             return data;
-        }
-
-        private static byte[] ReadPlp(byte[] p, ref int pos)
-        {
-            ulong total = BitConverter.ToUInt64(p, pos);
-            pos += 8;
-            if (total == ulong.MaxValue) return null;
-            var data = new MemoryStream();
-            for (int chunk; (chunk = BitConverter.ToInt32(p, pos)) != 0; pos += chunk)
-            {
-                pos += 4;
-                data.Write(p, pos, chunk);
-            }
-            pos += 4;
-            return data.ToArray();
         }
 
         // ---- tokens ----
