@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Ident.Infrastructure.TransferObjects;
 using Ident.ObjectModel.ApplicationErrorMessages;
 using Ident.ObjectModel.ApplicationSettings;
@@ -21,17 +20,12 @@ using NHibernate;
 using NHibernate.Engine;
 using Ralsatra.ApplicationFramework.Foundation.Data;
 using Ralsatra.ApplicationFramework.Internationalization;
-using Ralsatra.ApplicationFramework.NH.Persistence;
 using Configuration = NHibernate.Cfg.Configuration;
 
 namespace Ident.Infrastructure.Interfaces
 {
 	public interface ISessionFactoryProxy : ISessionFactoryImplementor
 	{
-		ISessionFactory CallBasedProductionFactory { get; }
-
-		void InitializeUnitOfWorkFactory(ISessionLifetimeObserver sessionLifetimeObserver);
-
 		IUnitOfWork GetAttachedUnitOfWork(string dataSourceName, ISession ambientSession);
 
 		ISessionFactory GetFactory(string dataSourceName);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Ident.ObjectModel.AuditTrail;
-using Ident.ObjectModel.DataTypes;
 
 namespace Ident.Infrastructure.TransferObjects
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Ident.ObjectModel.DataTypes;
-using Ralsatra.ApplicationFramework.Foundation.Data;
 
 namespace Ident.ObjectModel.Experiments
 {

@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Generic;
-using Ident.ObjectModel.DataTypes;
-using Ralsatra.ApplicationFramework.Foundation.Data;
 
 namespace Ident.ObjectModel.Plugin
 {

@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-using Ident.ObjectModel.DataTypes;
 using Ralsatra.ApplicationFramework.Foundation.Data;
 
 namespace Ident.ObjectModel.Versioning

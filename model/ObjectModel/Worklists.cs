@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Ident.ObjectModel.DataTypes;
 using Ident.ObjectModel.Enumerations;
 using Ident.ObjectModel.Profiles.Test;
-using Ralsatra.ApplicationFramework.Foundation.Data;
 
 namespace Ident.ObjectModel.Worklists
 {
