@@ -37,11 +37,10 @@ namespace Ident.PersistenceAccess.Repositories
         public Experiment GetByNamePrefetched(string experimentName)
         {
             // The assays are loaded in the same query; the join repeats the experiment once per
-            // assay, so the rows are reduced to distinct experiments.
+            // assay, and the helper's criteria gives each experiment once.
             return new JoinCriteriaHelper<Experiment>().AddPath("Assays")
                 .CreateExecutableCriteria(Session)
                 .Add(Restrictions.Eq("Name", experimentName))
-                .SetResultTransformer(Transformers.DistinctRootEntity)
                 .List<Experiment>().FirstOrDefault();
         }
 
@@ -75,7 +74,6 @@ namespace Ident.PersistenceAccess.Repositories
             return new JoinCriteriaHelper<Experiment>().AddPath("Assays.Samples")
                 .CreateExecutableCriteria(Session)
                 .Add(Restrictions.Eq("Name", experimentName))
-                .SetResultTransformer(Transformers.DistinctRootEntity)
                 .List<Experiment>().FirstOrDefault();
         }
 
@@ -116,7 +114,6 @@ namespace Ident.PersistenceAccess.Repositories
                 .CreateAlias("Experiment", "e")
                 .Add(Restrictions.IdEq(assayId))
                 .Add(Restrictions.Eq("e.Name", experimentName))
-                .SetResultTransformer(Transformers.DistinctRootEntity)
                 .List<Assay>().FirstOrDefault();
         }
 
@@ -170,7 +167,6 @@ namespace Ident.PersistenceAccess.Repositories
                 .CreateAlias("ApplicationMode", "m")
                 .Add(Restrictions.Eq("m.Name", applicationMode.Name))
                 .Add(Subqueries.PropertyIn("Id", withStatus))
-                .SetResultTransformer(Transformers.DistinctRootEntity)
                 .List<Experiment>();
         }
 
