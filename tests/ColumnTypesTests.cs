@@ -111,6 +111,9 @@ namespace Ident.PersistenceAccess.Tests
 				Assert.Equal(readingsText, loaded.ReadingsText);
 				Assert.Equal(layout.OuterXml, loaded.Layout.OuterXml);
 				Assert.True(layout.OuterXml.Length > 255);
+				Assert.False(session.IsDirty());
+				loaded.Readings[0] = 2.5;
+				Assert.True(session.IsDirty());
 				Assert.Equal("0.1,-2.75,1E-12" + string.Concat(Enumerable.Repeat(",0.125", 60)), session.CreateSQLQuery("SELECT ReadingsText FROM PluginMeasurement WHERE Id = :id")
 					.SetParameter("id", loaded.Id).UniqueResult<string>());
 			}
@@ -129,6 +132,7 @@ namespace Ident.PersistenceAccess.Tests
 				Assert.Null(nulls.Readings);
 				Assert.Empty(nulls.ReadingsText);
 				Assert.Null(nulls.Layout);
+				Assert.False(session.IsDirty());
 				Assert.Null(session.CreateSQLQuery("SELECT Layout FROM PluginMeasurement WHERE Id = :id").SetParameter("id", nulls.Id).UniqueResult());
 			}
 		}

@@ -27,12 +27,14 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
         /// <returns>true if the specified objects are equal; otherwise false.</returns>
         public bool Equals( object x, object y )
         {
+            // The snapshot is a copy, so lists are equal when both are null or hold the same
+            // values in the same order.
             if( x == null || y == null )
             {
-                return false;
+                return x == null && y == null;
             }
 
-            return x == y;
+            return ( (IList<double>)x ).SequenceEqual( (IList<double>)y );
         }
 
         /// <summary>
@@ -42,7 +44,7 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
         /// <returns>Returns the hashcode for the specified object.</returns>
         public int GetHashCode(object x)
         {
-            return x.GetHashCode();
+            return x == null ? 0 : ( (IList<double>)x ).Aggregate( 17, ( hash, value ) => hash * 31 + value.GetHashCode() );
         }
 
         /// <summary>

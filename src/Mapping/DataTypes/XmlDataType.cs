@@ -197,7 +197,8 @@ namespace Ident.PersistenceAccess.Mapping.DataTypes
         /// <returns>the hashcode of the instance</returns>
         public int GetHashCode(object x)
         {
-            return x.GetHashCode();
+            // Hashes the serialized text that Equals compares.
+            return x == null ? 0 : ((XmlDocument)x).OuterXml.GetHashCode();
         }
 
         #endregion
