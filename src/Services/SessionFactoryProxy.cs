@@ -59,7 +59,8 @@ namespace Ident.PersistenceAccess.Services
         /// </summary>
         private readonly Dictionary<ISession, Dictionary<string, IUnitOfWork>> attachedUnitsOfWork = new Dictionary<ISession, Dictionary<string, IUnitOfWork>>();
         /// <summary>
-        /// Guards creation of the per-session inner dictionary.
+        /// Guards every read and write of the outer map, and creation of the per-session inner
+        /// dictionary. Where both locks are held, this one is taken first.
         /// </summary>
         private readonly object syncAttachedUnitsOfWork = new object();
         /// <summary>
@@ -354,10 +355,14 @@ namespace Ident.PersistenceAccess.Services
         {
             // Returns null if the session has no entry, or has no unit of work for this data
             // source. A null ambientSession makes ContainsKey throw ArgumentNullException.
-            if (this.attachedUnitsOfWork.ContainsKey(ambientSession) &&
-                this.attachedUnitsOfWork[ambientSession].ContainsKey(dataSourceName))
+            lock (this.syncAttachedUnitsOfWork)
+            lock (this.syncAttachedUnitsOfWorkSingle)
             {
-                return this.attachedUnitsOfWork[ambientSession][dataSourceName];
+                if (this.attachedUnitsOfWork.ContainsKey(ambientSession) &&
+                    this.attachedUnitsOfWork[ambientSession].ContainsKey(dataSourceName))
+                {
+                    return this.attachedUnitsOfWork[ambientSession][dataSourceName];
+                }
             }
 
             return null;
@@ -397,7 +402,8 @@ namespace Ident.PersistenceAccess.Services
             }
 
             // Building happens inside the lock, so concurrent callers for any secondary name wait
-            // until a slow build finishes.
+            // until a slow build finishes. The factory is read inside the lock as well.
+            ISessionFactory factory;
             lock (this.syncCallBasedSecondaryFactories)
             {
                 // A null dataSourceName would throw here from ContainsKey.
@@ -409,6 +415,8 @@ namespace Ident.PersistenceAccess.Services
                     ISessionFactory caller = this.BuildCallBasedFactory(dataSourceName);
                     this.callBasedSecondaryFactories.Add(dataSourceName, caller);
                 }
+
+                factory = this.callBasedSecondaryFactories[dataSourceName];
             }
 
             // The ambient session only keys the unit-of-work map. Its own connection and data
@@ -427,13 +435,14 @@ namespace Ident.PersistenceAccess.Services
                     }
                 }
 
+                // The outer map is read here too, so its lock is held with the inner one.
+                lock (this.syncAttachedUnitsOfWork)
                 lock (this.syncAttachedUnitsOfWorkSingle)
                 {
                     // The first request for a session and data source pair creates the unit of
                     // work. Later requests only make sure its session is bound again.
                     if (!this.attachedUnitsOfWork[ambientSession].ContainsKey(dataSourceName))
                     {
-                        ISessionFactory factory = this.callBasedSecondaryFactories[dataSourceName];
                         // A new UnitOfWorkFactory is made per unit of work, wrapping the cached
                         // secondary factory for this name.
                         IUnitOfWorkFactory unitOfWorkFactory = new UnitOfWorkFactory(this.loggerFacade, factory);
@@ -442,7 +451,7 @@ namespace Ident.PersistenceAccess.Services
                     else
                     {
                         // we need to check whether the object is bound to the session, if not, we need to bind it!
-                        if (!NHibernate.Context.CurrentSessionContext.HasBind(this.callBasedSecondaryFactories[dataSourceName]))
+                        if (!NHibernate.Context.CurrentSessionContext.HasBind(factory))
                         {
                             // Rebinds the session the existing unit of work manages, so
                             // GetCurrentSession on the secondary factory returns that same session
@@ -455,7 +464,7 @@ namespace Ident.PersistenceAccess.Services
             }
 
             // Always the cached secondary factory, never the call-based production factory.
-            return this.callBasedSecondaryFactories[dataSourceName];
+            return factory;
         }
 
         /// <summary>
@@ -494,8 +503,16 @@ namespace Ident.PersistenceAccess.Services
         /// </summary>
         public void Dispose()
         {
-            // Disposes only the production factory.
+            // Disposes the production factory and every factory this proxy built.
             this.productionFactory.Dispose();
+            this.callBasedProductionFactory.Dispose();
+            lock (this.syncCallBasedSecondaryFactories)
+            {
+                foreach (var factory in this.callBasedSecondaryFactories.Values)
+                {
+                    factory.Dispose();
+                }
+            }
         }
 
         /// <summary>
@@ -1071,20 +1088,24 @@ namespace Ident.PersistenceAccess.Services
         {
             // Runs when the observer reports a session ended. A session that never received a unit
             // of work has no entry, and nothing happens.
-            if (this.attachedUnitsOfWork.ContainsKey(e.Session))
+            lock (this.syncAttachedUnitsOfWork)
+            lock (this.syncAttachedUnitsOfWorkSingle)
             {
-                foreach (var unitOfWork in this.attachedUnitsOfWork[e.Session])
+                if (this.attachedUnitsOfWork.ContainsKey(e.Session))
                 {
-                    // Each unit of work for the ending session is disposed, one per data source.
-                    // If one Dispose throws, the rest are not disposed and the session's entry
-                    // stays in the map.
-                    unitOfWork.Value.Dispose();
-                }
+                    foreach (var unitOfWork in this.attachedUnitsOfWork[e.Session])
+                    {
+                        // Each unit of work for the ending session is disposed, one per data source.
+                        // If one Dispose throws, the rest are not disposed and the session's entry
+                        // stays in the map.
+                        unitOfWork.Value.Dispose();
+                    }
 
-                // The inner map is emptied before the outer entry is removed. Anyone still holding
-                // that inner map then sees no units of work.
-                this.attachedUnitsOfWork[e.Session].Clear();
-                this.attachedUnitsOfWork.Remove(e.Session);
+                    // The inner map is emptied before the outer entry is removed. Anyone still holding
+                    // that inner map then sees no units of work.
+                    this.attachedUnitsOfWork[e.Session].Clear();
+                    this.attachedUnitsOfWork.Remove(e.Session);
+                }
             }
         }
     }
