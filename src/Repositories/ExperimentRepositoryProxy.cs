@@ -350,8 +350,12 @@ namespace Ident.PersistenceAccess.Repositories
                         bool isRestricted;
                         IList<AssayTO> result = repository.GetReleasedAssaysByDateInterval(startDate, endDate, applicationMode, out isRestricted);
                         // The merged flag is true if production or any archive applied the
-                        // application-mode restriction.
-                        restricted = isRestricted || restricted;
+                        // application-mode restriction. Archives only ever set it, so a
+                        // concurrent archive cannot turn it back off.
+                        if (isRestricted)
+                        {
+                            restricted = true;
+                        }
 
                         // An empty archive result adds nothing, so it is not added to the pool.
                         if (result.Count > 0)
@@ -462,8 +466,12 @@ namespace Ident.PersistenceAccess.Repositories
                     {
                         bool isRestricted;
                         IList<AssayTO> result = repository.GetAssaysByAdvancedFilter(advancedFilter, applicationMode, out isRestricted);
-                        // The result is true if any database applied the restriction.
-                        restricted = isRestricted || restricted;
+                        // The result is true if any database applied the restriction; archives
+                        // only ever set it.
+                        if (isRestricted)
+                        {
+                            restricted = true;
+                        }
 
                         if (result.Count > 0)
                         {
