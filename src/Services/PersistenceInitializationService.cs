@@ -158,7 +158,7 @@ namespace Ident.PersistenceAccess.Services
         {
             if (SecurityConfigurationUtility.AuthenticationActivated)
             {
-                var sqlConnection = new SqlConnection(connectionString);
+                using var sqlConnection = new SqlConnection(connectionString);
                 var sqlAuditoriumSkript = StringFormatter.Format(CultureInfo.InvariantCulture, GetCommandTextForSkript(ReferenceDbSkripts.AuditoriumSkriptName), productionDatabaseName);
                 var sqlAuditoriumFreeSkript = StringFormatter.Format(CultureInfo.InvariantCulture, GetCommandTextForSkript(ReferenceDbSkripts.AuditoriumFreeSkriptName), productionDatabaseName);
                 var sqlCheckArchivingStateSkript = StringFormatter.Format(
@@ -168,10 +168,10 @@ namespace Ident.PersistenceAccess.Services
                         maximumProductionDatabaseSizeInPercent);
                 var sqlSetBackForAuditoriumSkript = StringFormatter.Format(CultureInfo.InvariantCulture, GetCommandTextForSkript(ReferenceDbSkripts.SetBackForAuditoriumSkriptName), productionDatabaseName);
 
-                var sqlAuditorium = new SqlCommand(sqlAuditoriumSkript, sqlConnection);
-                var sqlAuditoriumFree = new SqlCommand(sqlAuditoriumFreeSkript, sqlConnection);
-                var sqlCheckArchivingState = new SqlCommand(sqlCheckArchivingStateSkript, sqlConnection);
-                var sqlSetBackForAuditorium = new SqlCommand(sqlSetBackForAuditoriumSkript, sqlConnection);
+                using var sqlAuditorium = new SqlCommand(sqlAuditoriumSkript, sqlConnection);
+                using var sqlAuditoriumFree = new SqlCommand(sqlAuditoriumFreeSkript, sqlConnection);
+                using var sqlCheckArchivingState = new SqlCommand(sqlCheckArchivingStateSkript, sqlConnection);
+                using var sqlSetBackForAuditorium = new SqlCommand(sqlSetBackForAuditoriumSkript, sqlConnection);
                 sqlConnection.Open();
 
                 sqlAuditorium.ExecuteNonQuery();
